@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.Text;
+using UnityEngine;
+
+namespace Game.Logic
+{
+public class ActionProcessor : IProcessor
+{
+    Action doAction;
+    Action endAction;
+
+    public ActionProcessor(Action action)
+    {
+        doAction += action;
+    }
+
+    public void AddEndEvent(Action action)
+    {
+        endAction += action;
+    }
+
+    /// <summary>
+    /// The main action always runs before the end events, so listeners see its effects.
+    /// </summary>
+    public void Deal()
+    {
+        if (doAction != null) doAction();
+        if (endAction != null) endAction();
+    }
+}
+
+public class BaseSettingProcessor : IProcessor
+{
+    Action endEvent;
+
+    GameContext ctx = null;
+
+    public BaseSettingProcessor(GameContext ctx)
+    {
+        this.ctx = ctx;
+    }
+
+    public void Deal()
+    {
+        string filePath = ctx.LocalResPath + "/" + CompressHelper.GetBaseSettingJson;
+        // An existing local copy counts as done; nothing is loaded or rewritten.
+        if (File.Exists(filePath))
+        {
+            Fire();
+        }
+        else
+        {
+            LoadTask task = LoadTask.CreateTaskCalRoot(CompressHelper.GetBaseSettingJson, OnCompleted, FailureCallback);
+            task.GetLoadTaskWithBytesFromABCallback = GetBytesFromAB;
+			task.useRandom = false;
+            ctx.LoaderManager.LoadFromStreaming(task);
+        }
+    }
+
+    void FailureCallback(LoadTask obj)
+    {
+        obj.www.Dispose();
+    }
+
+    void GetBytesFromAB(LoadTask task)
+    {
+        if (task.bytesFromAB != null)
+        {
+            string jsonStr = Encoding.UTF8.GetString(task.bytesFromAB);
+            byte[] bytes = task.bytesFromAB;
+            // Text matching the pattern is stored as is; anything else is decoded with the key and
+            // saved as UTF-8.
+            if (!CSPreLoadConfig.GV_apkPattern.IsMatch(jsonStr))
+            {
+                jsonStr = CSPreLoadConfig.DeCode(task.bytesFromAB, CompressHelper.GetKeyStr);
+                bytes = Encoding.UTF8.GetBytes(jsonStr);
+            }
+            GV_writeBasesettingToLocal(bytes);
+        }
+    }
+
+    void OnCompleted(LoadTask task)
+    {
+        byte[] bytes = task.www.bytes;
+        string jsonStr = task.www.text;
+        if (!CSPreLoadConfig.GV_apkPattern.IsMatch(jsonStr))
+        {
+            jsonStr = CSPreLoadConfig.DeCode(bytes, CompressHelper.GetKeyStr);
+            bytes = Encoding.UTF8.GetBytes(jsonStr);
+        }
+        // Disposed only after the bytes and text have been read from the request.
+        task.www.Dispose();
+        GV_writeBasesettingToLocal(bytes);
+    }
+
+    private void GV_writeBasesettingToLocal(byte[] bytes)
+    {
+		// When IsSheForCS is set nothing is written, but completion still fires.
+		if (!GameContext.IsSheForCS)
+		{
+			string filePath = ctx.LocalResPath + "/" + CompressHelper.GetBaseSettingJson;
+			// Creates any missing parent folders; folders that already exist are left alone.
+			Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+			File.WriteAllBytes(filePath, bytes);
+		}
+        Fire();
+    }
+
+    public void AddEndEvent(Action action)
+    {
+        endEvent += action;
+    }
+
+    void Fire()
+    {
+        if (endEvent != null) endEvent();
+    }
+}
+}
