@@ -1,0 +1,8 @@
+namespace Game.Asset
+{
+	public enum AssetMemoryStrategy
+	{
+		Normal,
+		DontDestroy,
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Game.Asset
+{
+	public class AssetRecordScriptableObject : ScriptableObject
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Game.Logic
+{
+	public class GameEnter : MonoBehaviour
+	{
+	}
+}

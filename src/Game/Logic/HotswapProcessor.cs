@@ -1,0 +1,10 @@
+using System;
+
+namespace Game.Logic
+{
+	public class HotswapProcessor
+	{
+		public HotswapProcessor(Action done) { }
+		public void Deal() { throw new NotImplementedException(); }
+	}
+}
