@@ -7,7 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-public class Program
+class Program
 {
     public static void Main(string[] args)
     {

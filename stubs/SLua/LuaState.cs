@@ -105,6 +105,12 @@ namespace SLua
             {
                 return;
             }
+            // MoonSharp takes the engine's types for a Unity player and fails to set up Unity's
+            // script loader, which it reports on the console; a loader is given per state below.
+            System.IO.TextWriter console = Console.Out;
+            Console.SetOut(System.IO.TextWriter.Null);
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Script).TypeHandle);
+            Console.SetOut(console);
             UserData.RegistrationPolicy = InteropRegistrationPolicy.Automatic;
             CustomConvertersCollection conv = Script.GlobalOptions.CustomConverters;
             conv.SetClrToScriptCustomConversion<LuaTable>((s, t) => DynValue.NewTable(t.table));

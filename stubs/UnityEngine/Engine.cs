@@ -17,7 +17,10 @@ namespace UnityEngine
 		/// <summary>The device's Java side: SdkCallFunc and the other activity methods by name.</summary>
 		public static Dictionary<string, Func<object[], string>> JavaMethods = new Dictionary<string, Func<object[], string>>();
 
-		/// <summary>Boots an Android device: the APK folder holds assets/, storage is the device's data folder.</summary>
+		/// <summary>
+		/// Boots an Android device: the APK folder holds assets/, storage is the device's data
+		/// folder. The scene stays as it is, so a test may boot another device in the same process.
+		/// </summary>
 		public static void BootDevice(string apkFolder, string storageFolder, int screenWidth = 1280, int screenHeight = 720)
 		{
 			Boot(RuntimePlatform.Android, apkFolder, "jar:file://" + apkFolder + "!/assets", storageFolder, screenWidth, screenHeight);
@@ -31,9 +34,6 @@ namespace UnityEngine
 
 		static void Boot(RuntimePlatform platform, string dataPath, string streamingAssetsPath, string persistentDataPath, int width, int height)
 		{
-			roots.Clear();
-			behaviours.Clear();
-			pendingLevel = null;
 			Application.platform = platform;
 			Application.dataPath = dataPath;
 			Application.streamingAssetsPath = streamingAssetsPath;
