@@ -18,6 +18,7 @@ public static class Program
 {
 	public static readonly string sampleAssets = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 	static readonly string defaultRoot = Path.Combine(Path.GetTempPath(), "game-client");
+	static bool installing;
 
 	public static int Main(string[] args)
 	{
@@ -61,11 +62,16 @@ public static class Program
 		mainCamera.AddComponent<Camera>();
 		mainCamera.AddComponent<GameEnter>();
 
-		if (!Engine.RunUntil(() => Application.loadedLevelName == "Main", 20000))
+		if (!Engine.RunUntil(() => Application.loadedLevelName == "Main" || installing, 20000))
 		{
 			Console.Error.WriteLine("level Main was not reached");
 			PrintScreen();
 			return 1;
+		}
+		if (installing)
+		{
+			Console.WriteLine("the device installs the new APK; the game starts again after that");
+			return 0;
 		}
 		Console.WriteLine("level " + Application.loadedLevelName);
 		new GameObject("GameStart").AddComponent<GameStart>();
@@ -84,6 +90,7 @@ public static class Program
 		Engine.JavaMethods["SdkCallFunc"] = a =>
 		{
 			Console.WriteLine("device: " + a[0]);
+			installing |= JsonMapper.ToObject((string)a[0])["funname"].ToString() == "InstallApk";
 			return string.Empty;
 		};
 	}

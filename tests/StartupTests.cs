@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using Game.Asset;
 using Game.Logic;
 using UnityEngine;
@@ -272,53 +269,6 @@ namespace Game.Tests
 		{
 			Type type = target as Type ?? target.GetType();
 			type.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic).SetValue(target is Type ? null : target, value);
-		}
-
-		/// <summary>Serves Files on a free local port, 404 for the rest, and records each request path.</summary>
-		class Cdn : IDisposable
-		{
-			public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
-			public readonly List<string> Requests = new List<string>();
-			public readonly string Url;
-			readonly HttpListener listener = new HttpListener();
-
-			public Cdn()
-			{
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-				listener.Prefixes.Add(Url + "/");
-				listener.Start();
-				new Thread(Serve) { IsBackground = true }.Start();
-			}
-
-			void Serve()
-			{
-				while (listener.IsListening)
-				{
-					HttpListenerContext c;
-					try
-					{
-						c = listener.GetContext();
-					}
-					catch (Exception)
-					{
-						return;
-					}
-					string path = Uri.UnescapeDataString(c.Request.Url.AbsolutePath);
-					byte[] body;
-					lock (Requests) Requests.Add(path);
-					if (Files.TryGetValue(path, out body)) c.Response.OutputStream.Write(body, 0, body.Length);
-					else c.Response.StatusCode = 404;
-					c.Response.Close();
-				}
-			}
-
-			public void Dispose()
-			{
-				listener.Close();
-			}
 		}
 	}
 }

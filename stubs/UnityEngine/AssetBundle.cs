@@ -70,13 +70,6 @@ namespace UnityEngine
 			return request;
 		}
 
-		public string[] GetAllAssetNames()
-		{
-			string[] names = new string[objects.Length];
-			for (int i = 0; i < objects.Length; i++) names[i] = objects[i].name;
-			return names;
-		}
-
 		public Object LoadAsset(string name)
 		{
 			foreach (Object obj in objects) if (obj.name == name) return obj;

@@ -140,7 +140,6 @@ namespace UnityEngine
 			t.parent_ = old.parent_;
 			t.children = old.children;
 			t.localScale = old.localScale;
-			t.localPosition = old.localPosition;
 			if (old.parent_ != null) old.parent_.children[old.parent_.children.IndexOf(old)] = t;
 			components[0] = t;
 		}
@@ -258,7 +257,6 @@ namespace UnityEngine
 		internal List<Transform> children = new List<Transform>();
 
 		public Vector3 localScale = new Vector3(1, 1, 1);
-		public Vector3 localPosition;
 
 		public Transform parent
 		{
@@ -309,7 +307,6 @@ namespace UnityEngine
 		public Vector2 anchoredPosition;
 		public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
-		public Vector2 sizeDelta;
 	}
 
 	public class Behaviour : Component
@@ -389,12 +386,6 @@ namespace UnityEngine
 			if (routine == null) return;
 			routine.finished = true;
 			coroutines.Remove(routine);
-		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (Coroutine co in coroutines) co.finished = true;
-			coroutines.Clear();
 		}
 	}
 }

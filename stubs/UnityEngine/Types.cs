@@ -98,11 +98,9 @@ namespace UnityEngine
 
 	public class Shader : Object
 	{
-		public static int warmups;
-
+		/// <summary>There is no renderer: nothing to warm up.</summary>
 		public static void WarmupAllShaders()
 		{
-			warmups++;
 		}
 	}
 

@@ -28,8 +28,6 @@ namespace UnityEngine.UI
 
 	public class Slider : Behaviour
 	{
-		public float minValue = 0f;
-		public float maxValue = 1f;
 		public float value;
 	}
 
@@ -42,11 +40,6 @@ namespace UnityEngine.UI
 			public void AddListener(Action call)
 			{
 				listeners.Add(call);
-			}
-
-			public void RemoveAllListeners()
-			{
-				listeners.Clear();
 			}
 
 			public void Invoke()

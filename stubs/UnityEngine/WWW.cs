@@ -120,8 +120,6 @@ namespace UnityEngine
 	public class AsyncOperation
 	{
 		public bool isDone { get { return true; } }
-
-		public float progress { get { return 1f; } }
 	}
 
 	public class AssetBundleCreateRequest : AsyncOperation
