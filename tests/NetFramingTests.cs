@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
+    [Collection("Game")]
     public class NetFramingTests
     {
         // A raw peer writes the frames in chunks of chunkSize bytes; the Lua Connection table must
