@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Game.Asset;
 using Game.Logic;
 using UnityEngine;
@@ -44,9 +43,6 @@ namespace Game.Tests
 			AssetManager.Editor = false;
 			AssetManager.LocalResPath = res;
 			AssetManager.AddLocalAsset("t$bag$main.prefab.single");
-			// A loader made before this boot left the scene with it: make the singletons anew
-			typeof(AssetManager).Assembly.GetType("Game.Asset.AssetLoader").GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			typeof(AssetManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			AssetManager.GetInstance();
 			AssetManager.ChangeDeleteAssetInterval(30);
 			AssetTests.LoadRecord();

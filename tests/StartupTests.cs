@@ -34,7 +34,7 @@ namespace Game.Tests
 			Directory.CreateDirectory(apk + "/assets");
 			Directory.CreateDirectory(res);
 			Engine.BootDevice(apk, device);
-			ResetSingletons();
+			ResetContext();
 			ctx = GameContext.GetInstance();
 			// The steps need the paths and the loader that GameContext.Activate would make.
 			Set(ctx, "localResPath", res);
@@ -46,7 +46,7 @@ namespace Game.Tests
 		public void Dispose()
 		{
 			cdn.Dispose();
-			ResetSingletons();
+			ResetContext();
 			Directory.Delete(Path.GetDirectoryName(apk), true);
 		}
 
@@ -192,11 +192,9 @@ namespace Game.Tests
 		/// A fresh context and asset loader: a boot drops the old loader's coroutines, and the
 		/// game started after these tests must not see their settings.
 		/// </summary>
-		static void ResetSingletons()
+		static void ResetContext()
 		{
 			Set(typeof(GameContext), "instance", null);
-			Set(typeof(AssetManager), "instance", null);
-			Set(typeof(AssetManager).Assembly.GetType("Game.Asset.AssetLoader"), "_instance", null);
 		}
 
 		void RunLocalApkCheck()
