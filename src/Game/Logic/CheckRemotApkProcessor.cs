@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using LitJson;
 using UnityEngine;
 
 namespace Game.Logic
@@ -42,6 +43,7 @@ namespace Game.Logic
 			}
 			else
 			{
+				ctx.ConvertPhpBaseSetting(JsonMapper.ToObject(text));
 				BaseSetting setting = new BaseSetting(text);
 				ctx.ConvertRemoteBaseSetting(setting);
 				if (long.Parse(setting.ApkVersion) > long.Parse(ctx.ApkVersion))
@@ -57,7 +59,7 @@ namespace Game.Logic
 
 		private void DownloadApk()
 		{
-			ctx.LoadingPage.Progress("正在下载新版本安装包...", 0);
+			ctx.LoadingPage.Show("正在下载新版本安装包...");
 			RequestInfo info = new RequestInfo();
 			info.useRandom = false;
 			info.path = ctx.DownloadApkPath;
