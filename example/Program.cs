@@ -126,20 +126,23 @@ public static class Program
 
 	/// <summary>
 	/// Builds the APK's assets from the sample folder: the files whose names the code hides go
-	/// under CompressHelper's names, the Lua modules into lua.folder, the .map files and the
-	/// version manifest GZipped.
+	/// under CompressHelper's names (the subpackage list only where the folder has one), the Lua
+	/// modules into lua.folder, the .map files and the version manifest GZipped.
 	/// </summary>
 	public static void LayOut(string source, string assets)
 	{
 		Directory.CreateDirectory(assets);
 		foreach (string file in Directory.GetFiles(source))
 		{
-			string name = Path.GetFileName(file);
-			byte[] bytes = File.ReadAllBytes(file);
-			File.WriteAllBytes(Path.Combine(assets, name), name.EndsWith(".map") ? GZip(bytes) : bytes);
+			WriteAsset(assets, Path.GetFileName(file), File.ReadAllBytes(file));
 		}
-		File.Copy(Path.Combine(source, "named", "BaseSettingJson.json"), Path.Combine(assets, CompressHelper.GetBaseSettingJson), true);
-		File.Copy(Path.Combine(source, "named", "ResourcesAssets.bundle"), Path.Combine(assets, CompressHelper.GetResourcesAssets), true);
+		WriteAsset(assets, CompressHelper.GetBaseSettingJson, File.ReadAllBytes(Path.Combine(source, "named", "BaseSettingJson.json")));
+		WriteAsset(assets, CompressHelper.GetResourcesAssets, File.ReadAllBytes(Path.Combine(source, "named", "ResourcesAssets.bundle")));
+		string subpackList = Path.Combine(source, "named", "SubpackageList.json");
+		if (File.Exists(subpackList))
+		{
+			WriteAsset(assets, CompressHelper.GetSubpackJson, File.ReadAllBytes(subpackList));
+		}
 
 		JsonData scripts = new JsonData();
 		scripts.SetJsonType(JsonType.Array);
@@ -151,7 +154,7 @@ public static class Program
 			script["text"] = File.ReadAllText(file);
 			scripts.Add(script);
 		}
-		File.WriteAllText(Path.Combine(assets, "lua.folder"), "UnityFS 5.x.x 5.4.6f3 bundle\n" + scripts.ToJson());
+		WriteAsset(assets, "lua.folder", Encoding.UTF8.GetBytes(scripts.ToJson()));
 
 		MD5 md5 = MD5.Create();
 		JsonData manifest = new JsonData();
@@ -167,6 +170,25 @@ public static class Program
 			manifest.Add(entry);
 		}
 		File.WriteAllBytes(Path.Combine(assets, CompressHelper.GetVersionJson), GZip(Encoding.UTF8.GetBytes(manifest.ToJson())));
+	}
+
+	/// <summary>
+	/// Writes one file of the APK: a .map file GZipped, and a bundle (as IsNeedDealHead names
+	/// them) as the engine writes it, CompressHelper.unityHeadBytes and then its JSON array, in
+	/// place of the sample's text header.
+	/// </summary>
+	static void WriteAsset(string assets, string name, byte[] bytes)
+	{
+		if (name.EndsWith(".map"))
+		{
+			bytes = GZip(bytes);
+		}
+		else if (CompressHelper.IsNeedDealHead(name))
+		{
+			string text = Encoding.UTF8.GetString(bytes);
+			bytes = CompressHelper.unityHeadBytes.Concat(Encoding.UTF8.GetBytes(text.Substring(text.IndexOf('[')))).ToArray();
+		}
+		File.WriteAllBytes(Path.Combine(assets, name), bytes);
 	}
 
 	static byte[] GZip(byte[] bytes)

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine's AssetBundle. The bytes are any text header (a bundle made for the
-// engine starts with "UnityFS"), then from the first '[' a JSON array, one entry per object:
+// Stand-in for the Unity engine's AssetBundle. The bytes are a header (the engine writes its own,
+// CompressHelper.unityHeadBytes; the reader reads past any), then from the first '[' a JSON array,
+// one entry per object:
 // {"type": "<C# full type name>", "name": "...", ...}. GameObjects carry "components" and
 // "children"; TextAsset carries "text"; Sprite and Texture2D carry "width" and "height"; any other
 // type gets its other members set on its public fields.
