@@ -48,18 +48,18 @@ namespace Game.Tests
 		{
 			string text = null;
 			ctx.GetRemoteTxt(game.Cdn.Url + "/late.txt", t => text = t, 2);
-			GameObject panel = StartedGame.Wait(() => ctx.AlertWindow.Panel);
+			GameObject panel = StartedGame.Wait(() => GameObject.Find("AlertWindow"));
 			Assert.Equal(2, game.Cdn.Count("/late.txt"));
 			Assert.Same(ctx.BaseCanvas.transform, panel.transform.parent);
 
 			game.Cdn.Files["/late.txt"] = Encoding.UTF8.GetBytes("late");
 			panel.transform.Find("RetryButton").GetComponent<Button>().onClick.Invoke();
-			Assert.Null(ctx.AlertWindow.Panel);
+			Assert.Null(GameObject.Find("AlertWindow"));
 			Assert.Equal("late", StartedGame.Wait(() => text));
 
 			text = null;
 			ctx.GetRemoteTxt(game.Cdn.Url + "/never.txt", t => text = t, 1);
-			StartedGame.Wait(() => ctx.AlertWindow.Panel).transform.Find("CancelButton").GetComponent<Button>().onClick.Invoke();
+			StartedGame.Wait(() => GameObject.Find("AlertWindow")).transform.Find("CancelButton").GetComponent<Button>().onClick.Invoke();
 			Assert.StartsWith("error:", StartedGame.Wait(() => text));
 		}
 

@@ -19,7 +19,6 @@ namespace SLua
 
         public object this[int i]
         {
-            get { return LuaState.ToClr(table.Get(i)); }
             set { table.Set(i, LuaState.ToLua(table.OwnerScript, value)); }
         }
 

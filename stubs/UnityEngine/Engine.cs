@@ -160,11 +160,8 @@ namespace UnityEngine
 	{
 		OSXEditor = 0,
 		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
 		IPhonePlayer = 8,
 		Android = 11,
-		LinuxPlayer = 13,
 		LinuxEditor = 16,
 	}
 
@@ -221,7 +218,7 @@ namespace UnityEngine
 	{
 		internal static Dictionary<string, string> values;
 
-		public static string GetString(string key, string defaultValue = "")
+		public static string GetString(string key)
 		{
 			if (values == null)
 			{
@@ -234,7 +231,7 @@ namespace UnityEngine
 				}
 			}
 			string value;
-			return values.TryGetValue(key, out value) ? value : defaultValue;
+			return values.TryGetValue(key, out value) ? value : "";
 		}
 	}
 

@@ -65,11 +65,6 @@ namespace UnityEngine
 		{
 			return (Object)MemberwiseClone();
 		}
-
-		public override string ToString()
-		{
-			return name + " (" + GetType().FullName + ")";
-		}
 	}
 
 	public class GameObject : Object
@@ -83,8 +78,6 @@ namespace UnityEngine
 		public Transform transform { get { return (Transform)components[0]; } }
 
 		public GameObject gameObject { get { return this; } }
-
-		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name) : this(name, false, true) { }
 
@@ -116,21 +109,16 @@ namespace UnityEngine
 
 		public T AddComponent<T>() where T : Component
 		{
-			return (T)AddComponent(typeof(T));
-		}
-
-		public Component AddComponent(Type type)
-		{
-			if (type == typeof(RectTransform))
+			if (typeof(T) == typeof(RectTransform))
 			{
 				if (!(transform is RectTransform)) ReplaceTransform(new RectTransform());
-				return transform;
+				return (T)(Component)transform;
 			}
-			Component c = (Component)Activator.CreateInstance(type, true);
+			Component c = (Component)Activator.CreateInstance(typeof(T), true);
 			c.gameObject = this;
 			components.Add(c);
 			c.OnAdded();
-			return c;
+			return (T)c;
 		}
 
 		internal void ReplaceTransform(Transform t)
@@ -231,8 +219,6 @@ namespace UnityEngine
 
 		public Transform transform { get { return gameObject.transform; } }
 
-		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
-
 		public T GetComponent<T>() where T : class
 		{
 			return gameObject.GetComponent<T>();
@@ -261,7 +247,6 @@ namespace UnityEngine
 		public Transform parent
 		{
 			get { return parent_; }
-			set { SetParent(value); }
 		}
 
 		public void SetParent(Transform parent, bool worldPositionStays = true)

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's value types and plain assets (vectors, colours, textures,
-// sprites, text assets, shaders). There is no renderer: textures keep their size and bytes only.
+// sprites, text assets, shaders). There is no renderer: textures keep their size only.
 using System;
 
 namespace UnityEngine
@@ -16,11 +16,6 @@ namespace UnityEngine
 		}
 
 		public static Vector2 zero { get { return new Vector2(0, 0); } }
-
-		public override string ToString()
-		{
-			return "(" + x + ", " + y + ")";
-		}
 	}
 
 	public struct Vector3
@@ -73,17 +68,11 @@ namespace UnityEngine
 
 	public enum CameraClearFlags
 	{
-		Skybox = 1,
 		Color = 2,
-		Depth = 3,
-		Nothing = 4,
 	}
 
 	public enum TextureFormat
 	{
-		ARGB32 = 5,
-		RGBA32 = 4,
-		RGB24 = 3,
 		BGRA32 = 14,
 	}
 
@@ -120,9 +109,6 @@ namespace UnityEngine
 
 	public class Texture2D : Texture
 	{
-		public TextureFormat format;
-		public byte[] rawData;
-
 		public Texture2D(int width, int height)
 		{
 			this.width = width;
@@ -133,7 +119,6 @@ namespace UnityEngine
 		{
 			this.width = width;
 			this.height = height;
-			this.format = format;
 		}
 
 		/// <summary>Takes width and height from a PNG or JPEG header; anything else is refused.</summary>
@@ -144,7 +129,6 @@ namespace UnityEngine
 			{
 				width = BigEndian(data, 16);
 				height = BigEndian(data, 20);
-				rawData = data;
 				return true;
 			}
 			if (data[0] == 0xFF && data[1] == 0xD8)
@@ -158,7 +142,6 @@ namespace UnityEngine
 					{
 						height = (data[i + 5] << 8) | data[i + 6];
 						width = (data[i + 7] << 8) | data[i + 8];
-						rawData = data;
 						return true;
 					}
 					i += 2 + length;
@@ -174,7 +157,6 @@ namespace UnityEngine
 
 		public void LoadRawTextureData(byte[] data)
 		{
-			rawData = data;
 		}
 
 		public void Apply()
@@ -184,17 +166,13 @@ namespace UnityEngine
 
 	public class Sprite : Object
 	{
-		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
-		public Vector2 pivot { get; private set; }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{
 			Sprite sprite = new Sprite();
 			sprite.name = texture.name;
-			sprite.texture = texture;
 			sprite.rect = rect;
-			sprite.pivot = pivot;
 			return sprite;
 		}
 	}

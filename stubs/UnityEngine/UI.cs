@@ -49,13 +49,6 @@ namespace UnityEngine.UI
 		}
 
 		public ButtonClickedEvent onClick = new ButtonClickedEvent();
-
-		internal override Object CloneObject()
-		{
-			Button clone = (Button)base.CloneObject();
-			clone.onClick = new ButtonClickedEvent();
-			return clone;
-		}
 	}
 
 	/// <summary>Object.Instantiate hands each new object to Parse.</summary>

@@ -130,7 +130,5 @@ namespace UnityEngine
 	public class AssetBundleRequest : AsyncOperation
 	{
 		public Object[] allAssets { get; internal set; }
-
-		public Object asset { get { return allAssets != null && allAssets.Length > 0 ? allAssets[0] : null; } }
 	}
 }

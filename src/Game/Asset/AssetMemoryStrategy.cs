@@ -2,7 +2,6 @@ namespace Game.Asset
 {
 	public enum AssetMemoryStrategy
 	{
-		Normal,
 		DontDestroy,
 	}
 }

@@ -12,11 +12,6 @@ namespace Game.Logic
 	{
 		private GameObject panel;
 
-		public GameObject Panel
-		{
-			get { return panel; }
-		}
-
 		public void Show(string text, Action retry, Action cancel)
 		{
 			Close();
