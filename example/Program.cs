@@ -43,25 +43,7 @@ public static class Program
 	/// <summary>Starts the game on the device and runs frames until level Main has run a while.</summary>
 	public static int Start(string apk, string device)
 	{
-		if (!Directory.Exists(Path.Combine(apk, "assets")))
-		{
-			LayOut(sampleAssets, Path.Combine(apk, "assets"));
-		}
-		Directory.CreateDirectory(device);
-		Engine.BootDevice(apk, device);
-		FillJavaSide();
-
-		GameObject canvasContainer = new GameObject("CanvasContainer");
-		canvasContainer.AddComponent<RectTransform>();
-		GameObject baseCanvas = new GameObject("BaseCanvas");
-		baseCanvas.AddComponent<RectTransform>();
-		baseCanvas.transform.SetParent(canvasContainer.transform);
-		new GameObject("UICamera").AddComponent<Camera>();
-		new GameObject("EventSystem");
-		GameObject mainCamera = new GameObject("Main Camera");
-		mainCamera.AddComponent<Camera>();
-		mainCamera.AddComponent<GameEnter>();
-
+		Boot(apk, device);
 		if (!Engine.RunUntil(() => Application.loadedLevelName == "Main" || installing, 20000))
 		{
 			Console.Error.WriteLine("level Main was not reached");
@@ -78,6 +60,30 @@ public static class Program
 		Engine.RunUntil(() => false, 200);
 		PrintScreen();
 		return 0;
+	}
+
+	/// <summary>Lays out the APK where it has no assets yet, boots the device and builds the start scene.</summary>
+	public static void Boot(string apk, string device)
+	{
+		if (!Directory.Exists(Path.Combine(apk, "assets")))
+		{
+			LayOut(sampleAssets, Path.Combine(apk, "assets"));
+		}
+		Directory.CreateDirectory(device);
+		Engine.BootDevice(apk, device);
+		installing = false;
+		FillJavaSide();
+
+		GameObject canvasContainer = new GameObject("CanvasContainer");
+		canvasContainer.AddComponent<RectTransform>();
+		GameObject baseCanvas = new GameObject("BaseCanvas");
+		baseCanvas.AddComponent<RectTransform>();
+		baseCanvas.transform.SetParent(canvasContainer.transform);
+		new GameObject("UICamera").AddComponent<Camera>();
+		new GameObject("EventSystem");
+		GameObject mainCamera = new GameObject("Main Camera");
+		mainCamera.AddComponent<Camera>();
+		mainCamera.AddComponent<GameEnter>();
 	}
 
 	static void FillJavaSide()

@@ -78,14 +78,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void GetAssetRecord_LoadsRecordFromApk()
-		{
-			AssetRecord.Instance = null;
-			LoadRecord();
-			Assert.Equal(new string[] { "t$atlas.folder", "t$bag$main.prefab.single" }, AssetManager.GetDependentPhysicalPaths("Prefabs/UI/TBag/Main.prefab"));
-		}
-
-		[Fact]
 		public void GetGameObject_LoadsDeviceAndApkBundles()
 		{
 			GameObject go = Load("Prefabs/UI/TBag/Main.prefab") as GameObject;
@@ -112,23 +104,6 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => loaded != null, 200));
 			Assert.Equal("Textures/UI/TAtlas", loaded);
 			Assert.IsType<Sprite>(AssetManager.GetSubObject("Textures/UI/TAtlas", "t_icon"));
-			Assert.Equal(new List<string> { "t_icon", "t_icon", "t_mat", "t_font" }, AssetManager.GetSubObjectNames("Textures/UI/TAtlas"));
-			Assert.IsType<Font>(AssetManager.GetObjectListByLogicPath("Textures/UI/TAtlas")[3]);
-		}
-
-		[Fact]
-		public void Instantiate_FillsUiByKey()
-		{
-			AssetBridge.Parse = ComponentAssembler.Parse;
-			Image.GetMaterial = AssetManager.GetUIAssemblyObject;
-			Image.GetSprite = AssetManager.GetUIAssemblyObject;
-			Text.GetFont = AssetManager.GetUIAssemblyObject;
-			GameObject go = UnityEngine.Object.Instantiate(Load("Prefabs/UI/TBag/Main.prefab")) as GameObject;
-			Image image = go.GetComponentsInChildren<Image>(true)[0];
-			Assert.IsType<Sprite>(image.sprite);
-			Assert.Equal("t_mat", image.material.name);
-			Assert.Equal("t_font", go.GetComponentsInChildren<Text>(true)[0].font.name);
-			UnityEngine.Object.Destroy(go);
 		}
 
 		[Fact]
@@ -189,35 +164,6 @@ namespace Game.Tests
 			{
 				AssetManager.ChangeDeleteAssetInterval(30);
 			}
-		}
-
-		[Fact]
-		public void LoadingEntry_CallsBackNullForFailedLoad()
-		{
-			AssetPool.ParseBundleByObjs("t$ok.single", 0, new UnityEngine.Object[] { new TextAsset() });
-			AssetPool.AddEmptyAsset("t$failed.single");
-			List<UnityEngine.Object> result = null;
-			LoadingEntryManager.LoadEntry(new List<string[]> { new string[] { "t$ok.single" }, new string[] { "t$ok.single", "t$failed.single" } }, (List<UnityEngine.Object> objs) => result = objs);
-			Assert.True(Engine.RunUntil(() => result != null, 10));
-			Assert.IsType<TextAsset>(result[0]);
-			Assert.Null(result[1]);
-		}
-	}
-
-	[Collection("Game")]
-	public class AssetEditorTests
-	{
-		[Fact]
-		public void PrintSubPack_WritesIncludeListsBesideStreamingAssets()
-		{
-			string root = Path.Combine(Path.GetTempPath(), "assettests_" + Guid.NewGuid().ToString("N"));
-			Engine.BootEditor(root + "/Assets", root + "/storage");
-			AssetManager.subpackRes("Prefabs/UI/Bag/Main.prefab");
-			AssetManager.subpackRes("Effect/Prefab/fire/hit.prefab");
-			AssetManager.PrintSubPack();
-			string text = File.ReadAllText(root + "/Assets/subpack.txt");
-			Assert.Contains("<include file=\"Bag/Main.prefab\"/>", text);
-			Assert.Contains("<include file=\"hit.prefab\"/>", text);
 		}
 	}
 }

@@ -5,10 +5,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The host program started as a user starts it, in its own process.</summary>
+	/// <summary>The host program started as a user starts it, in its own process, on an APK whose CDN and server are the test's own.</summary>
 	public class ExampleTests : IDisposable
 	{
-		readonly string root = Path.Combine(Path.GetTempPath(), "example-" + Guid.NewGuid().ToString("N"));
+		readonly StartedGame game = new StartedGame(Program.sampleAssets);
 
 		static string Run(string workDir, params string[] args)
 		{
@@ -27,7 +27,7 @@ namespace Game.Tests
 		[Fact]
 		public void Start_GoesThroughTheChainToMain_AndShowsTheLoadingPage()
 		{
-			string output = Run(Path.GetTempPath(), root + "/apk", root + "/device");
+			string output = Run(Path.GetTempPath(), game.Apk, game.Device);
 			Assert.Contains("level Main", output);
 			Assert.Contains("GameLuaStart.Start tjj md5 4acfb9baa8d8087084b6fd3b0b3f9699", output);
 			Assert.Contains("loaded MainPanel", output);
@@ -36,31 +36,37 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void PackedApk_StartsInPackedMode_AndUnpacksIntoTheDevice()
+		public void PackedApk_UnpacksTheSameBytesAsThePlainApk_AndPassesTheMd5Check()
 		{
-			Run(Path.GetTempPath(), "pack", AppContext.BaseDirectory + "StreamingAssets", root + "/apk", "1500");
-			Assert.DoesNotContain(root + "/apk/assets/normalConfigForStart", Directory.GetFiles(root + "/apk/assets"));
-			Assert.True(Directory.GetFiles(root + "/apk/assets").Length > 2);
+			string source = game.CopySample();
+			game.PointAtOwnServers(source, "named/BaseSettingJson.json");
+			File.AppendAllText(source + "/lua/main.lua", "\nlocal start = GameLuaStart.Start\n"
+				+ "function GameLuaStart:Start() start(self) ctx:DoCheckAssetMd5(function(r) print('md5 check ' .. r) end) end\n");
+			Run(Path.GetTempPath(), "pack", source, game.Root + "/packed", "1500");
+			Assert.DoesNotContain(game.Root + "/packed/assets/normalConfigForStart", Directory.GetFiles(game.Root + "/packed/assets"));
 
-			string output = Run(Path.GetTempPath(), root + "/apk", root + "/device");
-			Assert.Contains("/CanvasContainer/BaseCanvas/StartPage/MSG  text: Welcome to tjj", output);
-			Assert.Equal("map 10000\n", File.ReadAllText(root + "/device/res/10000.map"));
+			Assert.Contains("md5 check success", Run(Path.GetTempPath(), game.Root + "/packed", game.Device));
+			Program.LayOut(source, game.Root + "/plain");
+			foreach (string file in Directory.GetFiles(game.Root + "/plain"))
+			{
+				string name = Path.GetFileName(file);
+				Assert.Equal(File.ReadAllBytes(name.EndsWith(".map") ? source + "/" + name : file), File.ReadAllBytes(game.Res + "/" + name));
+			}
 		}
 
 		[Fact]
 		public void SubpackCommand_WritesTheIncludeLists()
 		{
-			Directory.CreateDirectory(root);
-			File.WriteAllLines(root + "/paths.txt", new[] { "Prefabs/UI/Bag/Main.prefab", "Effect/Prefab/fire/hit.prefab" });
-			Run(root, "subpack", root + "/paths.txt");
-			string text = File.ReadAllText(root + "/subpack.txt");
+			File.WriteAllLines(game.Root + "/paths.txt", new[] { "Prefabs/UI/Bag/Main.prefab", "Effect/Prefab/fire/hit.prefab" });
+			Run(game.Root, "subpack", game.Root + "/paths.txt");
+			string text = File.ReadAllText(game.Root + "/subpack.txt");
 			Assert.Contains("<include file=\"Bag/Main.prefab\"/>", text);
 			Assert.Contains("<include file=\"hit.prefab\"/>", text);
 		}
 
 		public void Dispose()
 		{
-			if (Directory.Exists(root)) Directory.Delete(root, true);
+			game.Dispose();
 		}
 	}
 }

@@ -87,6 +87,32 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Utilities_PortraitCamera_ActionAfterNFrames_ScanWithPrefix()
+		{
+			// A portrait report is stored landscape, so the scales stay those of 1280x720.
+			Engine.BootDevice(game.Apk, game.Device, 720, 1280);
+			ctx.CameraInit();
+			Engine.BootDevice(game.Apk, game.Device);
+			Assert.Equal(0.75f, ctx.ScreenScaleX);
+			Assert.Equal(0.75f, ctx.ScreenScaleY);
+
+			bool ran = false;
+			ctx.InvokeNextNFrame(() => ran = true, 3);
+			Engine.RunFrame();
+			Engine.RunFrame();
+			Assert.False(ran);
+			Engine.RunFrame();
+			Assert.True(ran);
+
+			Directory.CreateDirectory(game.Root + "/scan/ui");
+			File.WriteAllText(game.Root + "/scan/a.txt", "a");
+			File.WriteAllText(game.Root + "/scan/ui/b.png", "b");
+			System.Collections.Generic.Dictionary<string, bool> dict = new System.Collections.Generic.Dictionary<string, bool>();
+			GameContext.ScanLocalDir(dict, "pre/", new DirectoryInfo(game.Root + "/scan"));
+			Assert.Equal(new[] { "pre/a.txt", "pre/ui/b.png" }, dict.Keys);
+		}
+
+		[Fact]
 		public void DoCheckAssetMd5_RedownloadsChangedFile_AndRetriesAFailedOneByTimer()
 		{
 			string name = "prefabs$ui$main$mainpanel.prefab.single";

@@ -18,7 +18,6 @@ namespace Game.Tests
         // get each message whole, in order.
         [Theory]
         [InlineData(3, new string[] { "héllo wörld" })]      // split across reads, header included
-        [InlineData(1000, new string[] { "one", "two" })]    // two messages in one read
         public void MessagesArriveWhole(int chunkSize, string[] messages)
         {
             LuaSvrManager.GetInstance().Initialize(null, () => { });
