@@ -197,7 +197,7 @@ public static class Program
 		File.WriteAllBytes(Path.Combine(assets, name), bytes);
 	}
 
-	static byte[] GZip(byte[] bytes)
+	public static byte[] GZip(byte[] bytes)
 	{
 		MemoryStream ms = new MemoryStream();
 		using (GZipStream zip = new GZipStream(ms, CompressionMode.Compress))

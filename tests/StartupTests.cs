@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
 using Game.Asset;
@@ -158,13 +157,7 @@ namespace Game.Tests
 				manifest[i]["patchVersion"] = "2";
 				manifest[i]["md5"] = Convert.ToBase64String(MD5.HashData(tips));
 			}
-			MemoryStream ms = new MemoryStream();
-			using (GZipStream zip = new GZipStream(ms, CompressionMode.Compress))
-			{
-				byte[] json = Encoding.UTF8.GetBytes(manifest.ToJson());
-				zip.Write(json, 0, json.Length);
-			}
-			return game.Cdn.Files["/android_patch/2/" + CompressHelper.GetVersionJson] = ms.ToArray();
+			return game.Cdn.Files["/android_patch/2/" + CompressHelper.GetVersionJson] = Program.GZip(Encoding.UTF8.GetBytes(manifest.ToJson()));
 		}
 	}
 }
