@@ -1045,8 +1045,9 @@ public class CompressHelper
                 ".an",
             };
             // Next(1, 10) returns 1 to 9, so a one-word name has a 1 in 9 chance, two words 2 in 9
-            // (values 2 and 3), and three words 6 in 9.
-            var randomNum = rd.Next(1, 10);
+            // (values 2 and 3), and three words 6 in 9. With only one or two words left, the
+            // range stops at the names that they can make.
+            var randomNum = rd.Next(1, worldList.Count == 1 ? 2 : worldList.Count == 2 ? 4 : 10);
             if (randomNum == 1)
             {
                 int worldIdx = rd.Next(0, worldList.Count);
@@ -1156,8 +1157,8 @@ public class CompressHelper
         if (useSpe == true) { str += "!\"#$%&'()*+,-./:;<=>?@[\\]^_`{|}~"; }
         for (int i = 0; i < length; i++)
         {
-            // Next's upper bound is exclusive, so the index ranges from 0 to str.Length - 2.
-            s += str.Substring(r.Next(0, str.Length - 1), 1);
+            // Next's upper bound is exclusive, so the index ranges from 0 to str.Length - 1.
+            s += str.Substring(r.Next(0, str.Length), 1);
         }
         return s;
     }
@@ -1271,13 +1272,13 @@ public class CompressHelper
             int tempLen = fileContextLen;
             // Restores the header stripped at pack time. For example, 975 stored bytes come back
             // as 975 + 25 = 1000.
-            if (IsNeedDealHead(outPath))
+            if (IsNeedDealHead(fileName))
             {
                 tempLen += unityHeadBytes.Length;
             }
 
             byte[] resByte = new byte[tempLen];
-            if (IsNeedDealHead(outPath))
+            if (IsNeedDealHead(fileName))
             {
                 Array.Copy(unityHeadBytes, 0, resByte, 0, unityHeadBytes.Length);
                 Array.Copy(fileContext, 0, resByte, unityHeadBytes.Length, fileContext.Length);

@@ -87,6 +87,15 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TwoRecordLoadsAtOnce_BothCallBack()
+		{
+			int done = 0;
+			AssetManager.GetAssetRecord("_resources.asset", () => done++);
+			AssetManager.GetAssetRecord("_resources.asset", () => done++);
+			Assert.True(Engine.RunUntil(() => done == 2, 100));
+		}
+
+		[Fact]
 		public void GetObject_UnknownPath_CallsBackNullAtOnce()
 		{
 			bool called = false;

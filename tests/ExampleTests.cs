@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
@@ -42,6 +43,8 @@ namespace Game.Tests
 			game.PointAtOwnServers(source, "named/BaseSettingJson.json");
 			File.AppendAllText(source + "/lua/main.lua", "\nlocal start = GameLuaStart.Start\n"
 				+ "function GameLuaStart:Start() start(self) ctx:DoCheckAssetMd5(function(r) print('md5 check ' .. r) end) end\n");
+			// A bundle named as a platform keeps its engine header too.
+			File.WriteAllText(source + "/android", "UnityFS [{\"type\": \"UnityEngine.TextAsset\", \"name\": \"android\", \"text\": \"x\"}]");
 			Run(Path.GetTempPath(), "pack", source, game.Root + "/packed", "1500");
 			Assert.DoesNotContain(game.Root + "/packed/assets/normalConfigForStart", Directory.GetFiles(game.Root + "/packed/assets"));
 
@@ -51,6 +54,37 @@ namespace Game.Tests
 			{
 				string name = Path.GetFileName(file);
 				Assert.Equal(File.ReadAllBytes(name.EndsWith(".map") ? source + "/" + name : file), File.ReadAllBytes(game.Res + "/" + name));
+			}
+		}
+
+		[Fact]
+		public void PackedApk_StartsWithAnEmptyOrAFailingPreloadList_AndABundleLeftOutOfThePackLoadsAsNull()
+		{
+			string source = game.CopySample();
+			game.PointAtOwnServers(source, "named/BaseSettingJson.json");
+			File.Delete(source + "/prefabs$ui$main$mainpanel.prefab.single");
+			Run(Path.GetTempPath(), "pack", source, game.Root + "/packed", "1500");
+			string config = game.Root + "/packed/assets/" + CompressHelper.enterStr;
+			string preload = "(\"" + CompressHelper.GetMd5String("PreLoadAB" + CompressHelper.GetKeyStr) + "\":\\[)[^\\]]*";
+
+			StartedGame.Edit(config, s => Regex.Replace(s, preload, "$1"));
+			string output = Run(Path.GetTempPath(), game.Root + "/packed", game.Device);
+			Assert.Contains("level Main", output);
+			Assert.Contains("loaded nothing", output);
+
+			StartedGame.Edit(config, s => Regex.Replace(s, preload, "$1\"missing.ab\""));
+			Assert.Contains("level Main", Run(Path.GetTempPath(), game.Root + "/packed", game.Root + "/device2"));
+		}
+
+		[Fact]
+		public void Pack_MoreBundlesThanNameWords_NamesEveryBundle()
+		{
+			string source = game.CopySample();
+			for (int i = 0; i < 400; i++) File.WriteAllText(source + "/f" + i + ".txt", "f" + i);
+			// Names take one to three words at random; each pack runs out of words at its own count.
+			for (int k = 0; k < 4; k++)
+			{
+				Run(Path.GetTempPath(), "pack", source, game.Root + "/packed" + k, "1");
 			}
 		}
 

@@ -19,6 +19,9 @@ namespace Game.Tests
 			Assert.Equal("1 x 2 3 nil", lua.doString(
 				"local t = Game.Logic.NormalJson('{\"a\": 1, \"b\": [\"x\", 2, {\"c\": 3}]}').table "
 				+ "return t.a .. ' ' .. t.b[1] .. ' ' .. t.b[2] .. ' ' .. t.b[3].c .. ' ' .. tostring(t.b[0])"));
+			Assert.Equal("nil 1.5 true 12345678901 nil false", lua.doString(
+				"local t = Game.Logic.NormalJson('{\"n\": null, \"d\": 1.5, \"t\": true, \"l\": 12345678901, \"b\": [null, false]}').table "
+				+ "return tostring(t.n) .. ' ' .. t.d .. ' ' .. tostring(t.t) .. ' ' .. t.l .. ' ' .. tostring(t.b[1]) .. ' ' .. tostring(t.b[2])"));
 			Assert.Equal(true, lua.doString("ctx:DoUnloadUnusedAssets() return true"));
 		}
 

@@ -73,7 +73,7 @@ namespace Game.Tests
 			return Program.Start(Apk, Device);
 		}
 
-		/// <summary>Clears an earlier start's scene (the asset loader lives as long as the process) and the local index.</summary>
+		/// <summary>Clears an earlier start's scene (the asset loader lives as long as the process), the local index and the unreferenced pooled assets.</summary>
 		public void ClearScene()
 		{
 			foreach (GameObject go in Engine.Roots)
@@ -81,6 +81,7 @@ namespace Game.Tests
 				if (go.name != "AssetLoaderProxy") UnityEngine.Object.Destroy(go);
 			}
 			AssetManager.LocalAssetDict.Clear();
+			AssetManager.UnloadUnusedAssets();
 		}
 
 		/// <summary>The text that the current start's loading page shows in name, such as "MSG"; empty while hidden.</summary>

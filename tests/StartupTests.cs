@@ -21,6 +21,7 @@ namespace Game.Tests
 		readonly StartedGame game = new StartedGame(Program.sampleAssets);
 		readonly GameContext ctx = GameContext.GetInstance();
 		const string Tips = "single$txt$loading_tips_config.txt.single";
+		const string MainPanel = "prefabs$ui$main$mainpanel.prefab.single";
 
 		public void Dispose()
 		{
@@ -102,8 +103,9 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void LaunchConfig_RenamesFiles_RemapsJavaIds_AndAReviewEndTimeAheadSkipsHotswap()
+		public void LaunchConfig_RenamesFiles_RemapsJavaIds_AndAReviewEndTimeAheadSkipsHotswapAndPatchFetches()
 		{
+			File.Delete(game.Assets + "/" + MainPanel);
 			// The loading page's background for game qa7 is in the APK only under its new name.
 			File.Move(game.Assets + "/loading_page_bg_tjj.jpg", game.Assets + "/qa7_bg.jpg");
 			File.WriteAllText(game.Assets + "/" + CompressHelper.projectionConfigForResName, "GameName|xxwy|-\nqa7_bg.jpg|loading_page_bg_qa7.jpg|-\n");
@@ -116,6 +118,30 @@ namespace Game.Tests
 			Assert.Equal("qa-id qa-sub qa-name", ctx.PlatformChannleId + " " + ctx.ChannelGroupId + " " + ctx.PlatformName);
 			Assert.True(GameContext.IsSheForCS);
 			Assert.DoesNotContain(game.Cdn.Requests, r => r.EndsWith("hotswap.lua"));
+			Assert.Null(LoadMainPanel());
+			Assert.DoesNotContain(game.Cdn.Requests, r => r.EndsWith(MainPanel));
+		}
+
+		[Fact]
+		public void ABundleInNeitherApkNorManifest_LoadsAsNull()
+		{
+			string source = game.CopySample();
+			File.Delete(source + "/" + MainPanel);
+			Directory.Delete(game.Assets, true);
+			Program.LayOut(source, game.Assets);
+			game.PointAtOwnServers(game.Assets, CompressHelper.GetBaseSettingJson);
+			Assert.Equal(0, game.Start());
+			Assert.Null(LoadMainPanel());
+		}
+
+		[Fact]
+		public void ABaseSettingThatCannotBeLoaded_LetsTheChainGoOnToTheLoadingPage()
+		{
+			File.Delete(game.Assets + "/" + CompressHelper.GetBaseSettingJson);
+			game.ClearScene();
+			Program.Boot(game.Apk, game.Device);
+			Transform canvas = GameObject.Find("BaseCanvas").transform;
+			Assert.True(Engine.RunUntil(() => canvas.Find("StartPage") != null, 3000));
 		}
 
 		[Fact]
@@ -135,6 +161,16 @@ namespace Game.Tests
 			Assert.Equal(0, game.Start());
 			Assert.True(AssetManager.PoolHasAssetByPhysicalPath(bundle));
 			Assert.Equal(1, game.Cdn.Count("/subpatch_android/5/" + bundle));
+		}
+
+		/// <summary>The sample's main panel through the asset manager, as the game's Lua loads it.</summary>
+		static UnityEngine.Object LoadMainPanel()
+		{
+			bool called = false;
+			UnityEngine.Object result = null;
+			AssetManager.GetObject("Prefabs/UI/Main/MainPanel.prefab", 0, o => { called = true; result = o; });
+			Assert.True(Engine.RunUntil(() => called, 3000, 2), "no callback");
+			return result;
 		}
 
 		/// <summary>Switches check_apk on, with a remote setting of these versions on the test's CDN.</summary>

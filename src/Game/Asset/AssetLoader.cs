@@ -37,8 +37,6 @@ namespace Game.Asset
 
 		private int _interval = 0;
 
-		private Coroutine _assetRecordCoroutine;
-
 		private static GameContext ctx;
 
         private AssetLoader() {}
@@ -86,7 +84,7 @@ namespace Game.Asset
 		// 加载资源记录
         public void LoadAssetRecord(string physicalPath, Action<AssetRecordScriptableObject> callback)
 		{
-            _assetRecordCoroutine = StartCoroutine(DoLoadAssetRecord(physicalPath, callback));
+            StartCoroutine(DoLoadAssetRecord(physicalPath, callback));
         }
 
         private IEnumerator DoLoadAssetRecord(string physicalPath, Action<AssetRecordScriptableObject> callback)
@@ -103,6 +101,7 @@ namespace Game.Asset
             if (www.error == null)
             {
                 AssetRecordScriptableObject assetRecord = AssetPool.GetMainObject(www.assetBundle) as AssetRecordScriptableObject;
+                www.assetBundle.Unload(false);
                 callback(assetRecord);
             }
             else
@@ -112,8 +111,6 @@ namespace Game.Asset
 
             www.Dispose();
             www = null;
-
-            StopCoroutine(_assetRecordCoroutine);
         }
 
         #region DaemonLoad 加载协程-Start/stop
@@ -157,10 +154,6 @@ namespace Game.Asset
 							bool succe = false;
 							www = new WWW(url);
 							yield return www;
-							// On this remote path the path leaves _loadingSet as soon as the
-							// download ends, before parsing; the local paths remove it only after
-							// parsing.
-							_loadingSet.Remove(physicalPath);
 							if (www.error == null && www.isDone)
 							{
 								AssetBundle bundle = www.assetBundle;
@@ -238,6 +231,9 @@ namespace Game.Asset
 								AssetPool.AddEmptyAsset(physicalPath);
 								Debug.LogError("[ERROR]Asset load failed1 " + www.url + " " + www.error + " " + "\r\n[/ERROR]");
 							}
+							// The path leaves _loadingSet only once it is in the pool, after the
+							// retries, as on the local paths.
+							_loadingSet.Remove(physicalPath);
 							if (www != null)
 							{
 								www.Dispose();
@@ -295,7 +291,7 @@ namespace Game.Asset
 								Log.Error("AssetBundle.LoadFromFile出错了：[ab为空]" + ConvertUrlToPath(url));
 								isError = true;
 							}
-							if (GameContext.IsSheForCS || !isError)
+							if (!isError)
 							{
 								UnityEngine.Object[] reqObjs = null;
 								if (AssetLoadMode.IsAAsync(loadMode))
@@ -321,6 +317,13 @@ namespace Game.Asset
 								{
 									ab.Unload(false);
 								}
+							}
+							else if (GameContext.IsSheForCS || GameContext.GetInstance().GetVersionAsset(physicalPath) == null)
+							{
+								// Under the CS build, or for a bundle that the version list does not
+								// name, a failed local load ends as an empty asset.
+								AssetPool.AddEmptyAsset(physicalPath);
+								_loadingSet.Remove(physicalPath);
 							}
 							else
 							{
@@ -450,6 +453,12 @@ namespace Game.Asset
 					{
 						tryLoadABTimesDic[loadAsset.physicalPath] = times + 1;
 						GameContext.GetInstance().PreLoadConfig.LoadAssetInCompressAB(loadAsset, GetBytesFromABCallback);
+					}
+					else
+					{
+						// Out of retries: the path ends as an empty asset, as on the other paths.
+						AssetPool.AddEmptyAsset(loadAsset.physicalPath);
+						_loadingSet.Remove(loadAsset.physicalPath);
 					}
 				}
 				else

@@ -88,6 +88,7 @@ namespace Game.Asset
                     // before GetAssetRecord returns.
                     AssetBundle bundle = AssetBundle.LoadFromMemory(bytes);
                     AssetRecordScriptableObject obj = AssetPool.GetMainObject(bundle) as AssetRecordScriptableObject;
+                    bundle.Unload(false);
                     OnAssetRecordLoaded(obj);
                     callback();
                 }

@@ -63,8 +63,11 @@ namespace Game.Logic
         {
             if (task.bytesFromAB != null)
             {
-                UnityEngine.Object[] objs = AssetBundle.LoadFromMemory(task.bytesFromAB).LoadAllAssets();
+                AssetBundle bundle = AssetBundle.LoadFromMemory(task.bytesFromAB);
+                UnityEngine.Object[] objs = bundle.LoadAllAssets();
                 this.InitLoadingPage(objs);
+                // As in OnPrefabLoaded, Unload(false) keeps the assets the panel was made from.
+                bundle.Unload(false);
                 this.LoadLoadingBG();
             }
         }
@@ -146,6 +149,7 @@ namespace Game.Logic
             WWW www = task.www;
             Texture2D texture = www.texture;
             this.logoSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+            www.Dispose();
             this.InitLoadLogin();
         }
 
@@ -297,8 +301,10 @@ namespace Game.Logic
         {
             if (task.bytesFromAB != null)
             {
-                UnityEngine.Object[] objs = AssetBundle.LoadFromMemory(task.bytesFromAB).LoadAllAssets();
+                AssetBundle bundle = AssetBundle.LoadFromMemory(task.bytesFromAB);
+                UnityEngine.Object[] objs = bundle.LoadAllAssets();
                 this.InitLoadingPageTips(objs);
+                bundle.Unload(true);
                 // Same next step as OnMsgDataLoaded, so both entry points continue to the logo.
                 this.LoadLogo();
             }
@@ -344,6 +350,7 @@ namespace Game.Logic
             // Unload(true) is fine here because the tip strings have already been copied into
             // tipsList.
             task.www.assetBundle.Unload(true);
+            task.www.Dispose();
             this.LoadLogo();
         }
 

@@ -140,9 +140,9 @@ namespace Game.Logic
                 mustNeedAB = resPathToABJsonData[LoadMustNeedAB];
                 otherAB = resPathToABJsonData[OtherAB];
                 cntLoadedAb = 0;
-                // totalAb is the count that SucceDeCompressCallback waits for. Only successful
-                // loads increment cntLoadedAb, so one failed archive means NormalStartEnterFunc is
-                // never reached from this path.
+                // totalAb is the count that SucceDeCompressCallback waits for. Failed loads count
+                // too, so one failed archive does not stop NormalStartEnterFunc; an empty list goes
+                // on at once.
                 totalAb = PreLoadJD.Count;
                 for (int i = 0; i < totalAb; i++)
                 {
@@ -150,12 +150,17 @@ namespace Game.Logic
                     LoadTask task3 = LoadTask.CreateTaskCalRoot(jd.ToString(), SuccLoad_ab, FailureLoad_ab);
                     ctx.LoaderManager.LoadFromStreaming(task3);
                 }
+                if (totalAb == 0)
+                {
+                    NormalStartEnterFunc();
+                }
             }
             task.www.Dispose();
         }
         private void FailureLoad_ab(LoadTask obj)
         {
             obj.www.Dispose();
+            SucceDeCompressCallback();
         }
 
         private void SuccLoad_ab(LoadTask obj)
@@ -167,9 +172,9 @@ namespace Game.Logic
         private void SucceDeCompressCallback()
         {
             ++cntLoadedAb;
-            // The plain launch config is loaded only after every preload archive is in
-            // dictABToBytes, because that config may itself be served out of those archives
-            // through GetBytesFromAB.
+            // The plain launch config is loaded only after every preload archive has loaded into
+            // dictABToBytes or failed, because that config may itself be served out of those
+            // archives through GetBytesFromAB.
             if (cntLoadedAb >= totalAb)
             {
 

@@ -58,9 +58,14 @@ public class BaseSettingProcessor : IProcessor
         }
     }
 
+    /// <summary>
+    /// A setting that can't be loaded is not copied; the chain goes on, and ReadBaseSetting
+    /// loads it again from streaming assets.
+    /// </summary>
     void FailureCallback(LoadTask obj)
     {
         obj.www.Dispose();
+        Fire();
     }
 
     void GetBytesFromAB(LoadTask task)
@@ -77,6 +82,10 @@ public class BaseSettingProcessor : IProcessor
                 bytes = Encoding.UTF8.GetBytes(jsonStr);
             }
             GV_writeBasesettingToLocal(bytes);
+        }
+        else
+        {
+            Fire();
         }
     }
 

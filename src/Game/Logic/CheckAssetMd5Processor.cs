@@ -42,6 +42,7 @@ namespace Game.Logic
                 completedAction("isRuning");
                 return;
             }
+            isRuning = true;
             ReadLocalAssetMd5();
         }
 
@@ -72,6 +73,7 @@ namespace Game.Logic
                     }
                 }
             }
+            md5.Dispose();
 
             XiazAsset();
         }
@@ -105,6 +107,7 @@ namespace Game.Logic
             }
             else
             {
+                isRuning = false;
                 completedAction("success");
             }
         }

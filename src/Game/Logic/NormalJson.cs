@@ -37,20 +37,28 @@ namespace Game.Logic
         {
             LuaTable table = new LuaTable(GameContext.GetInstance().LuaState);
 
-            // Lua arrays are 1-based: ["a",5] becomes {[1]="a",[2]="5"}. Integers are stored as
-            // strings.
+            // Lua arrays are 1-based: ["a",5] becomes {[1]="a",[2]="5"}. Numbers are stored as
+            // strings, booleans as booleans, and a null leaves a nil.
             if (data.IsArray)
             {
                 for (int i = 0, count = data.Count; i < count; i++)
                 {
                     JsonData song = data[i];
+                    if (song == null)
+                    {
+                        continue;
+                    }
                     if (song.IsString)
                     {
                         table[i + 1] = song.ToString();
                     }
-                    else if (song.IsInt)
+                    else if (song.IsInt || song.IsLong || song.IsDouble)
                     {
                         table[i + 1] = song.ToString();
+                    }
+                    else if (song.IsBoolean)
+                    {
+                        table[i + 1] = (bool)song;
                     }
                     else if (song.IsArray)
                     {
@@ -72,13 +80,21 @@ namespace Game.Logic
                 foreach (string key in dict.Keys)
                 {
                     JsonData song = data[key];
+                    if (song == null)
+                    {
+                        continue;
+                    }
                     if (song.IsString)
                     {
                         table[key] = song.ToString();
                     }
-                    else if (song.IsInt)
+                    else if (song.IsInt || song.IsLong || song.IsDouble)
                     {
                         table[key] = song.ToString();
+                    }
+                    else if (song.IsBoolean)
+                    {
+                        table[key] = (bool)song;
                     }
                     else if (song.IsArray)
                     {
