@@ -147,7 +147,7 @@ namespace Game.Tests
 		[Fact]
 		public void SubpackageBundle_ComesFromTheCdnOnce_ThenFromTheDevice()
 		{
-			string bundle = "prefabs$ui$main$mainpanel.prefab.single";
+			string bundle = MainPanel;
 			string source = game.CopySample();
 			game.Cdn.Files["/subpatch_android/5/" + bundle] = File.ReadAllBytes(source + "/" + bundle);
 			File.Delete(source + "/" + bundle);
