@@ -15,7 +15,7 @@ namespace Game.Logic
 		private GameContext ctx;
 		private Action done;
 		private byte[] remoteVersionBytes;
-		private List<VersionAsset> toXiazList = new List<VersionAsset>();
+		private List<VersionAsset> toDownloadList = new List<VersionAsset>();
 		private int total;
 
 		public AssetUpdater(Action done)
@@ -45,7 +45,7 @@ namespace Game.Logic
 			info.failCallback = (msg) => Fail(url, msg);
 			info.alertTxt = string.Empty;
 			info.tryCount = 3;
-			new HttpRequest(info).XiaZFunc();
+			new HttpRequest(info).Download();
 		}
 
 		private void OnRemoteVersionLoaded(WWW www, string args)
@@ -59,24 +59,24 @@ namespace Game.Logic
 				VersionAsset old;
 				if (!local.dict.TryGetValue(asset.Path, out old) || old.Md5 != asset.Md5)
 				{
-					toXiazList.Add(asset);
+					toDownloadList.Add(asset);
 				}
 			}
-			total = toXiazList.Count;
-			XiazAsset();
+			total = toDownloadList.Count;
+			DownloadAsset();
 		}
 
 		/// <summary>
 		/// Downloads the head of the list; each success removes it and calls this again.
 		/// </summary>
-		private void XiazAsset()
+		private void DownloadAsset()
 		{
-			if (toXiazList.Count > 0)
+			if (toDownloadList.Count > 0)
 			{
-				VersionAsset asset = toXiazList[0];
-				int index = total - toXiazList.Count;
+				VersionAsset asset = toDownloadList[0];
+				int index = total - toDownloadList.Count;
 				ctx.LoadingPage.Progress(string.Format("正在更新资源({0}/{1})", index + 1, total), (float)index / total);
-				Request(ctx.PatchPath + "/" + asset.PatchVersion + "/" + asset.Path, asset.Path, XiazCompleted);
+				Request(ctx.PatchPath + "/" + asset.PatchVersion + "/" + asset.Path, asset.Path, DownloadCompleted);
 			}
 			else
 			{
@@ -84,14 +84,14 @@ namespace Game.Logic
 			}
 		}
 
-		private void XiazCompleted(WWW www, string path)
+		private void DownloadCompleted(WWW www, string path)
 		{
 			string localFile = ctx.LocalResPath + "/" + path;
 			Directory.CreateDirectory(Path.GetDirectoryName(localFile));
 			File.WriteAllBytes(localFile, www.bytes);
 			www.Dispose();
-			toXiazList.RemoveAt(0);
-			XiazAsset();
+			toDownloadList.RemoveAt(0);
+			DownloadAsset();
 		}
 
 		/// <summary>
@@ -116,7 +116,7 @@ namespace Game.Logic
 		private void Fail(string url, string msg)
 		{
 			Log.Error("资源更新失败:" + url + " " + msg);
-			ctx.LoadingPage.Progress("资源更新失败，请检查网络后重启游戏:" + msg, (float)(total - toXiazList.Count) / Math.Max(total, 1));
+			ctx.LoadingPage.Progress("资源更新失败，请检查网络后重启游戏:" + msg, (float)(total - toDownloadList.Count) / Math.Max(total, 1));
 		}
 	}
 }

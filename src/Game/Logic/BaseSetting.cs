@@ -12,7 +12,7 @@ namespace Game.Logic
 		public string ResVersion;
 		public bool CheckApk;
 		public string CheckApkPath;
-		public string XiazApkPath;
+		public string DownloadApkPath;
 		public string CdnPath;
 		public string TheOneCdnPath;
 
@@ -24,7 +24,7 @@ namespace Game.Logic
 			this.ResVersion = Get(data, "res_version");
 			this.CheckApk = Get(data, "check_apk") == "true";
 			this.CheckApkPath = Get(data, "check_apk_path");
-			this.XiazApkPath = Get(data, "download_apk_path");
+			this.DownloadApkPath = Get(data, "download_apk_path");
 			this.CdnPath = Get(data, "cdn_path");
 			this.TheOneCdnPath = Get(data, "theone_cdn_path");
 		}

@@ -14,7 +14,7 @@ namespace Game.Logic
     public class CheckAssetMd5Processor
     {
         List<string> localAssetList = new List<string>();
-        List<VersionAsset> md5diffAsseList = new List<VersionAsset>();
+        List<VersionAsset> md5DiffAssetList = new List<VersionAsset>();
         Action<string> completedAction;
         Thread readThread;
 
@@ -67,7 +67,7 @@ namespace Game.Logic
                         string md5Act = Convert.ToBase64String(bytes);
                         if (!md5Act.Equals(versionAsset.Md5))
                         {
-                            md5diffAsseList.Add(versionAsset);
+                            md5DiffAssetList.Add(versionAsset);
                             Log.Error("本地md5错误：" + item);
                         }
                     }
@@ -75,7 +75,7 @@ namespace Game.Logic
             }
             md5.Dispose();
 
-            XiazAsset();
+            DownloadAsset();
         }
 
         /// <summary>
@@ -83,11 +83,11 @@ namespace Game.Logic
         /// again, so files are fetched one after another. "success" is reported only once the list
         /// is empty.
         /// </summary>
-        public void XiazAsset()
+        public void DownloadAsset()
         {
-            if (md5diffAsseList.Count > 0)
+            if (md5DiffAssetList.Count > 0)
             {
-                string path = md5diffAsseList[0].Path;
+                string path = md5DiffAssetList[0].Path;
                 VersionAsset versionAsset = versionDict.dict[path];
                 // Example: PatchVersion 12 and path "ui/a.single" give PatchPath +
                 // "/12/ui/a.single".
@@ -98,12 +98,12 @@ namespace Game.Logic
                 // The relative path travels as args and comes back as target, which is the
                 // version-list key.
                 requestInfo.args = path;
-                requestInfo.succeCallback = XiazCompleted;
-                requestInfo.failCallback = XiazFail;
+                requestInfo.succeCallback = DownloadCompleted;
+                requestInfo.failCallback = DownloadFail;
                 requestInfo.alertTxt = string.Empty;
                 requestInfo.tryCount = 3;
                 HttpRequest httpRequest = new HttpRequest(requestInfo);
-                httpRequest.XiaZFunc();
+                httpRequest.Download();
             }
             else
             {
@@ -112,7 +112,7 @@ namespace Game.Logic
             }
         }
 
-        public void XiazCompleted(UnityEngine.WWW www, string target)
+        public void DownloadCompleted(UnityEngine.WWW www, string target)
         {
             VersionAsset versionAsset = versionDict.dict[target];
             if (versionAsset != null)
@@ -122,22 +122,22 @@ namespace Game.Logic
                 // file sees the new bytes.
                 File.WriteAllBytes(localFile, www.bytes);
                 www.Dispose();
-                md5diffAsseList.Remove(versionAsset); 
-                XiazAsset();
+                md5DiffAssetList.Remove(versionAsset); 
+                DownloadAsset();
             }
             else
             {
                 Log.Error("CheckAssetMd5Processor找不到源下载资源:" + target);
-                XiazAsset();
+                DownloadAsset();
             }
         }
 
-        private void XiazFail(string msg)
+        private void DownloadFail(string msg)
         {
             Log.Error("下载CheckAssetMd5Processor下载失败:" + msg);
             // A failure never removes the entry, so the same file is retried every 10 s (10,000
             // ms) until it succeeds.
-            CSTimerManager.GetInstance().AddTimerTask(new TimerTask(1000*10,XiazAsset));
+            CSTimerManager.GetInstance().AddTimerTask(new TimerTask(1000*10,DownloadAsset));
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Game.Logic
 			info.failCallback = (msg) => ctx.LoadingPage.Progress("下载安装包失败:" + msg, 0);
 			info.alertTxt = "下载安装包失败，可能是网络不稳定，是否重试？";
 			info.tryCount = 3;
-			new HttpRequest(info).XiaZFunc();
+			new HttpRequest(info).Download();
 		}
 
 		private void OnApkDownloaded(WWW www, string args)

@@ -179,11 +179,11 @@ namespace Game.Logic
         }
 
         //下载的apk路径
-        private string xiazApkPath;
+        private string downloadApkPath;
 
         public string DownloadApkPath
         {
-            get { return xiazApkPath; }
+            get { return downloadApkPath; }
         }
 
         //游戏名称
@@ -914,7 +914,7 @@ namespace Game.Logic
             //如果要拉取服务器的信息，则后续会自动覆盖
             if (!this.isGetRemoteCfg)
             {
-                this.xiazApkPath = setting.XiazApkPath;
+                this.downloadApkPath = setting.DownloadApkPath;
                 this.cdnPath = setting.CdnPath;
                 this.theOneCdnPath = setting.TheOneCdnPath;
             }
@@ -938,7 +938,7 @@ namespace Game.Logic
                 // These three keys are read without a Contains check. If one is missing, the
                 // indexer throws, and the catch below logs it and skips every later assignment,
                 // including setting isGetRemoteCfg.
-                xiazApkPath = map["download_apk_path"].ToString();
+                downloadApkPath = map["download_apk_path"].ToString();
                 this.cdnPath = map["cdn_path"].ToString();
                 this.theOneCdnPath = map["theone_cdn_path"].ToString();
                 //res_version 有些情况没有
@@ -1041,7 +1041,7 @@ namespace Game.Logic
             //如果还没有服务器信息，则进行设置
             if (!this.isGetRemoteCfg)
             {
-                this.xiazApkPath = setting.XiazApkPath;
+                this.downloadApkPath = setting.DownloadApkPath;
                 this.cdnPath = setting.CdnPath;
                 this.theOneCdnPath = setting.TheOneCdnPath;
             }
@@ -1267,7 +1267,7 @@ namespace Game.Logic
             info.alertTxt = "下载remotetxt信息失败，可能是网络不稳定，是否重试？";
             info.tryCount = tryCount;
             HttpRequest request = new HttpRequest(info);
-            request.XiaZFunc();
+            request.Download();
         }
         private void GetRemoteTxtSucc(WWW www, string args, Action<string> callback)
         {
@@ -1305,7 +1305,7 @@ namespace Game.Logic
             info.alertTxt = alertTxt;
             info.tryCount = tryCount;
             HttpRequest request = new HttpRequest(info);
-            request.XiaZFunc();
+            request.Download();
         }
         private void GetRemoteTxtSuccWithAlertTxt(WWW www, string args, Action<string> callback)
         {
@@ -1356,7 +1356,7 @@ namespace Game.Logic
             info.alertTxt = alertTxt;
             info.tryCount = tryCount;
             HttpRequest request = new HttpRequest(info);
-            request.XiaZFunc();
+            request.Download();
         }
 
         private void GetRemoteDataSucc(WWW www, string args, Action<WWW> callback)

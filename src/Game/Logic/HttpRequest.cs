@@ -17,12 +17,12 @@ namespace Game.Logic
 			this.info = info;
 		}
 
-		public void XiaZFunc()
+		public void Download()
 		{
-			GameContext.GetInstance().LoaderManager.StartCoroutine(Download());
+			GameContext.GetInstance().LoaderManager.StartCoroutine(DoDownload());
 		}
 
-		private IEnumerator Download()
+		private IEnumerator DoDownload()
 		{
 			string error = null;
 			for (int i = 0; i < info.tryCount || i == 0; i++)
@@ -44,7 +44,7 @@ namespace Game.Logic
 			}
 			if (!string.IsNullOrEmpty(info.alertTxt))
 			{
-				GameContext.GetInstance().AlertWindow.Show(info.alertTxt, XiaZFunc, () => Fail(error));
+				GameContext.GetInstance().AlertWindow.Show(info.alertTxt, Download, () => Fail(error));
 			}
 			else
 			{
