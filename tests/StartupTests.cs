@@ -116,7 +116,7 @@ namespace Game.Tests
 			Assert.Equal(0, game.Start());
 			Assert.NotNull(ctx.BaseCanvas.transform.Find("StartPage/LoadingBg").GetComponent<Image>().sprite);
 			Assert.Equal("qa-id qa-sub qa-name", ctx.PlatformChannleId + " " + ctx.ChannelGroupId + " " + ctx.PlatformName);
-			Assert.True(GameContext.IsSheForCS);
+			Assert.True(GameContext.IsVerifyForCS);
 			Assert.DoesNotContain(game.Cdn.Requests, r => r.EndsWith("hotswap.lua"));
 			Assert.Null(LoadMainPanel());
 			Assert.DoesNotContain(game.Cdn.Requests, r => r.EndsWith(MainPanel));

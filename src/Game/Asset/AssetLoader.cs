@@ -141,10 +141,10 @@ namespace Game.Asset
 					if (isRemote)
 					{
 						#region 远程资源加载
-						// Maps under the CS build are read from the compressed package even when
-						// they resolve to a remote URL; completion then comes through
+						// In review (IsVerifyForCS), maps are read from the compressed package even
+						// when they resolve to a remote URL; completion then comes through
 						// GetBytesFromABCallback, not this coroutine.
-						if (GameContext.IsSheForCS && CSPreLoadConfig.isCompressAssets && loadAsset.physicalPath.Contains("$maps$"))
+						if (GameContext.IsVerifyForCS && CSPreLoadConfig.isCompressAssets && loadAsset.physicalPath.Contains("$maps$"))
 						{
 							//备注 如果是地图的话 从远程压缩包中加载的话
 							GameContext.GetInstance().PreLoadConfig.LoadAssetInCompressAB(loadAsset, GetBytesFromABCallback);
@@ -318,9 +318,9 @@ namespace Game.Asset
 									ab.Unload(false);
 								}
 							}
-							else if (GameContext.IsSheForCS || GameContext.GetInstance().GetVersionAsset(physicalPath) == null)
+							else if (GameContext.IsVerifyForCS || GameContext.GetInstance().GetVersionAsset(physicalPath) == null)
 							{
-								// Under the CS build, or for a bundle that the version list does not
+								// In review, or for a bundle that the version list does not
 								// name, a failed local load ends as an empty asset.
 								AssetPool.AddEmptyAsset(physicalPath);
 								_loadingSet.Remove(physicalPath);

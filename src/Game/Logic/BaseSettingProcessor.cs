@@ -80,8 +80,8 @@ public class BaseSettingProcessor : IProcessor
 
     private void GV_writeBasesettingToLocal(byte[] bytes)
     {
-		// When IsSheForCS is set nothing is written, but completion still fires.
-		if (!GameContext.IsSheForCS)
+		// When IsVerifyForCS is set nothing is written, but completion still fires.
+		if (!GameContext.IsVerifyForCS)
 		{
 			string filePath = ctx.LocalResPath + "/" + CompressHelper.GetBaseSettingJson;
 			// Creates any missing parent folders; folders that already exist are left alone.

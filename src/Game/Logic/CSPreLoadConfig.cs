@@ -318,9 +318,9 @@ namespace Game.Logic
         /// <returns></returns>
         public string getNewPhysicalPath(string physicalPath)
         {
-            // The redirect applies only when IsSheForCS is set and the assets are not compressed.
+            // The redirect applies only when IsVerifyForCS is set and the assets are not compressed.
             // LoadAssetInCompressAB performs the same remapping itself for the compressed case.
-            if (GameContext.IsSheForCS && !isCompressAssets)
+            if (GameContext.IsVerifyForCS && !isCompressAssets)
             {
                 if (oldPhysicalPathToNewPhysicalPathDic.ContainsKey(physicalPath))
                 {
@@ -357,7 +357,7 @@ namespace Game.Logic
             if (isCompressAssets)
             {
                 string physicalPath = loadAsset.physicalPath;
-                if (GameContext.IsSheForCS)
+                if (GameContext.IsVerifyForCS)
                 {
                     if (oldPhysicalPathToNewPhysicalPathDic.ContainsKey(physicalPath))
                     {
@@ -619,10 +619,10 @@ namespace Game.Logic
                             // The value is read as Unix seconds. While the current UTC time is
                             // earlier, verification is marked passed and hot update is turned off.
                             // A non-numeric value throws FormatException.
-                            ctx.EndTimeOfShe = double.Parse(times);
+                            ctx.EndTimeOfVerify = double.Parse(times);
                             TimeSpan ts = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0);
                             double t = Convert.ToInt64(ts.TotalSeconds);
-                            if (ctx.EndTimeOfShe > t)
+                            if (ctx.EndTimeOfVerify > t)
                             {
                                 ctx.CheckVerify = "true";
                                 ctx.isInitRemoteData = true;
@@ -823,7 +823,7 @@ namespace Game.Logic
             LoadMustNeedABFunc();
             // LoadOtherAB resets cntLoadedAb and totalAb, which LoadMustNeedABFunc's loads are
             // still using. Both batches then report through the same counter.
-            if (!GameContext.IsSheForCS)
+            if (!GameContext.IsVerifyForCS)
                 LoadOtherAB();
         }
 
@@ -833,9 +833,9 @@ namespace Game.Logic
             {
                 {
                     isNeedDecompress = CheckNeedDeCompress();
-                    // Under IsSheForCS the must-have archives are only cached in memory, never
+                    // Under IsVerifyForCS the must-have archives are only cached in memory, never
                     // unpacked. Otherwise they load only when the probe files are missing.
-                    if (GameContext.IsSheForCS || isNeedDecompress)
+                    if (GameContext.IsVerifyForCS || isNeedDecompress)
                     {
                         cntLoadedAb = 0;
                         totalAb = mustNeedAB.Count;
@@ -904,7 +904,7 @@ namespace Game.Logic
         private void SuccLoad_MustAB(LoadTask obj)
         {
             dictABToBytes[obj.path] = obj.www.bytes;
-            if (GameContext.IsSheForCS)
+            if (GameContext.IsVerifyForCS)
             {
                 SucceDeCompressOtherCallback();
             }

@@ -241,26 +241,26 @@ namespace Game.Logic
             get { return appBundleId; }
         }
 
-        private string checkShe = "false";
+        private string checkVerify = "false";
         public string CheckVerify
         {
-            get { return checkShe; }
-            set { checkShe = value; }
+            get { return checkVerify; }
+            set { checkVerify = value; }
         }
 
         [DoNotToLua]
         public static byte[] lastVersionByte;
         [DoNotToLua]
-        public double EndTimeOfShe;
+        public double EndTimeOfVerify;
 
         [DoNotToLua]
-        public static bool IsSheForCS
+        public static bool IsVerifyForCS
         {
             get
             {
                 // The verify switch is a string. Only the exact value "true" counts as on.
-                var isShe = GetInstance().CheckVerify.Equals("true");
-                return isShe;
+                var isVerify = GetInstance().CheckVerify.Equals("true");
+                return isVerify;
             }
         }
 
@@ -904,7 +904,7 @@ namespace Game.Logic
             resVersion = setting.ResVersion;
 
             //如果是通过审核
-            if (GameContext.IsSheForCS)
+            if (GameContext.IsVerifyForCS)
             {
                 this.RemoteResVersion = setting.ResVersion;
             }
@@ -958,9 +958,9 @@ namespace Game.Logic
                 //开关审核值 
                 if (map.Contains("check_verify"))
                 {
-                    this.checkShe = map["check_verify"].ToString();
+                    this.checkVerify = map["check_verify"].ToString();
                     // The new value is also sent to the native side, so it sees the same switch.
-                    SdkCallFunc("CheckVerify", this.checkShe);
+                    SdkCallFunc("CheckVerify", this.checkVerify);
                 }
 
                 if (map.Contains("is_play_cg"))
