@@ -106,7 +106,7 @@ namespace Game.Logic
 			if (File.Exists(settingPath))
 			{
 				string text = File.ReadAllText(settingPath);
-				text = CSPreLoadConfig.GV_resPattern.Replace(text, "\"res_version\":\"" + ctx.ResVersion + "\"");
+				text = CSPreLoadConfig.resPattern.Replace(text, "\"res_version\":\"" + ctx.ResVersion + "\"");
 				File.WriteAllText(settingPath, text);
 			}
 			ctx.LoadingPage.Progress("资源更新完成", 1);

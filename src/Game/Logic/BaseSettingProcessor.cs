@@ -51,12 +51,12 @@ public class BaseSettingProcessor : IProcessor
             byte[] bytes = task.bytesFromAB;
             // Text matching the pattern is stored as is; anything else is decoded with the key and
             // saved as UTF-8.
-            if (!CSPreLoadConfig.GV_apkPattern.IsMatch(jsonStr))
+            if (!CSPreLoadConfig.apkPattern.IsMatch(jsonStr))
             {
                 jsonStr = CSPreLoadConfig.DeCode(task.bytesFromAB, CompressHelper.GetKeyStr);
                 bytes = Encoding.UTF8.GetBytes(jsonStr);
             }
-            GV_writeBasesettingToLocal(bytes);
+            WriteBaseSettingToLocal(bytes);
         }
         else
         {
@@ -68,17 +68,17 @@ public class BaseSettingProcessor : IProcessor
     {
         byte[] bytes = task.www.bytes;
         string jsonStr = task.www.text;
-        if (!CSPreLoadConfig.GV_apkPattern.IsMatch(jsonStr))
+        if (!CSPreLoadConfig.apkPattern.IsMatch(jsonStr))
         {
             jsonStr = CSPreLoadConfig.DeCode(bytes, CompressHelper.GetKeyStr);
             bytes = Encoding.UTF8.GetBytes(jsonStr);
         }
         // Disposed only after the bytes and text have been read from the request.
         task.www.Dispose();
-        GV_writeBasesettingToLocal(bytes);
+        WriteBaseSettingToLocal(bytes);
     }
 
-    private void GV_writeBasesettingToLocal(byte[] bytes)
+    private void WriteBaseSettingToLocal(byte[] bytes)
     {
 		// When IsVerifyForCS is set nothing is written, but completion still fires.
 		if (!GameContext.IsVerifyForCS)

@@ -18,16 +18,16 @@ namespace Game.Logic
         public static bool isCompressAssets = false; //当前设备文件是否被压缩
         public System.Action InitCompleted;
 
-        public static Regex GV_apkPattern = new Regex("\"apk_version\"\\s*:\\s*\"(\\d+)\"");
-        public static Regex GV_resPattern = new Regex("\"res_version\"\\s*:\\s*\"(\\d+)\"");
+        public static Regex apkPattern = new Regex("\"apk_version\"\\s*:\\s*\"(\\d+)\"");
+        public static Regex resPattern = new Regex("\"res_version\"\\s*:\\s*\"(\\d+)\"");
         private GameContext ctx;
         private bool isResChangeName = false;
         public static Dictionary<string, string> dictOriginNameToTargetName = new Dictionary<string, string>();
         public static Dictionary<string, string> dictTargetNameToOriginName = new Dictionary<string, string>();
         private List<string> tipsList = new List<string>();
         System.Random random = new System.Random();
-        private Regex GV_configPattern = new Regex("\"GameName\"\\s*:\\s*\"(\\w+)\"");
-        private Regex GV_resCfgPattern = new Regex("(GameName\\|xxwy\\|-)");
+        private Regex configPattern = new Regex("\"GameName\"\\s*:\\s*\"(\\w+)\"");
+        private Regex resCfgPattern = new Regex("(GameName\\|xxwy\\|-)");
         private Regex mapCfgPattern = new Regex("(map\\d+_\\d+\\.(jpg|png))");
         #region 新热更下载方式 配置
 
@@ -136,19 +136,19 @@ namespace Game.Logic
                 }
                 resPathToABJsonData = JsonMapper.ToObject(configStr);
 
-                JsonData PreLoadJD = resPathToABJsonData[PreLoadAB];
+                JsonData preLoadList = resPathToABJsonData[PreLoadAB];
                 mustNeedAB = resPathToABJsonData[LoadMustNeedAB];
                 otherAB = resPathToABJsonData[OtherAB];
                 cntLoadedAb = 0;
-                // totalAb is the count that SucceDeCompressCallback waits for. Failed loads count
+                // totalAb is the count that OnPreLoadABDone waits for. Failed loads count
                 // too, so one failed archive does not stop NormalStartEnterFunc; an empty list goes
                 // on at once.
-                totalAb = PreLoadJD.Count;
+                totalAb = preLoadList.Count;
                 for (int i = 0; i < totalAb; i++)
                 {
-                    JsonData jd = PreLoadJD[i];
-                    LoadTask task3 = LoadTask.CreateTaskCalRoot(jd.ToString(), SuccLoad_ab, FailureLoad_ab);
-                    ctx.LoaderManager.LoadFromStreaming(task3);
+                    JsonData jd = preLoadList[i];
+                    LoadTask abTask = LoadTask.CreateTaskCalRoot(jd.ToString(), SuccLoad_ab, FailureLoad_ab);
+                    ctx.LoaderManager.LoadFromStreaming(abTask);
                 }
                 if (totalAb == 0)
                 {
@@ -160,16 +160,16 @@ namespace Game.Logic
         private void FailureLoad_ab(LoadTask obj)
         {
             obj.www.Dispose();
-            SucceDeCompressCallback();
+            OnPreLoadABDone();
         }
 
         private void SuccLoad_ab(LoadTask obj)
         {
             dictABToBytes[obj.path] = obj.www.bytes;
             obj.www.Dispose();
-            SucceDeCompressCallback();
+            OnPreLoadABDone();
         }
-        private void SucceDeCompressCallback()
+        private void OnPreLoadABDone()
         {
             ++cntLoadedAb;
             // The plain launch config is loaded only after every preload archive has loaded into
@@ -192,9 +192,9 @@ namespace Game.Logic
         {
             if (task.bytesFromAB != null)
             {
-                string AWYTxt = System.Text.Encoding.UTF8.GetString(task.bytesFromAB);
-                if (ctx.IsDebug) Debug.Log("awy0 == " + AWYTxt);
-                parseAwyText(AWYTxt, task.bytesFromAB);
+                string configTxt = System.Text.Encoding.UTF8.GetString(task.bytesFromAB);
+                if (ctx.IsDebug) Debug.Log("awy0 == " + configTxt);
+                parseLoadingConfigText(configTxt, task.bytesFromAB);
             }
         }
 
@@ -337,8 +337,8 @@ namespace Game.Logic
                         // This keeps only the file name matched as map<digits>_<digits>.jpg or
                         // .png and forces the .jpg extension. If nothing matches, the group is
                         // empty and the result becomes "textures$maps$99999$.single".
-                        string ga = mapCfgPattern.Match(physicalPath).Groups[1].ToString().Replace(".png", ".jpg");
-                        physicalPath = string.Format("textures$maps${0}${1}.single", 99999, ga);
+                        string mapFileName = mapCfgPattern.Match(physicalPath).Groups[1].ToString().Replace(".png", ".jpg");
+                        physicalPath = string.Format("textures$maps${0}${1}.single", 99999, mapFileName);
                     }
                 }
                 else if (physicalPath.Contains("$combatmap$"))
@@ -376,8 +376,8 @@ namespace Game.Logic
                         }
                         else
                         {
-                            string ga = mapCfgPattern.Match(physicalPath).Groups[1].ToString().Replace(".png", ".jpg");
-                            physicalPath = string.Format("textures$maps${0}${1}.single", 99999, ga);
+                            string mapFileName = mapCfgPattern.Match(physicalPath).Groups[1].ToString().Replace(".png", ".jpg");
+                            physicalPath = string.Format("textures$maps${0}${1}.single", 99999, mapFileName);
                         }
                     }
                     else if (physicalPath.Contains("$combatmap$"))
@@ -533,21 +533,21 @@ namespace Game.Logic
 
         private void OnLoadingConfigLoaded(LoadTask task)
         {
-            string tipsTxt = task.www.text;
-            parseAwyText(tipsTxt, task.www.bytes);
+            string configTxt = task.www.text;
+            parseLoadingConfigText(configTxt, task.www.bytes);
             task.www.Dispose();
             task.www = null;
         }
 
-        private void parseAwyText(string tipsTxt, byte[] bytes)
+        private void parseLoadingConfigText(string configTxt, byte[] bytes)
         {
             // A text that contains no "GameName" string entry and is not the literal "[]" is
             // treated as encoded and XOR-decoded before JSON parsing.
-            if (!GV_configPattern.IsMatch(tipsTxt) && !tipsTxt.Equals("[]"))
+            if (!configPattern.IsMatch(configTxt) && !configTxt.Equals("[]"))
             {
-                tipsTxt = DeCode(bytes, CompressHelper.GetKeyStr);
+                configTxt = DeCode(bytes, CompressHelper.GetKeyStr);
             }
-            JsonData jsonData = JsonMapper.ToObject(tipsTxt);
+            JsonData jsonData = JsonMapper.ToObject(configTxt);
             int jdCount = jsonData.Count;
             // The default "0" means no rename table is loaded unless the config sets
             // IsChangeResName to the string "1".
@@ -638,40 +638,40 @@ namespace Game.Logic
             ctx.InitChannleInfo();
             if (resChangeName.Equals("1"))
             {
-                LoadTask task = LoadTask.CreateTaskCalRoot(CompressHelper.projectionConfigForResName, GV_abwyLoaded, null);
-                task.GetLoadTaskWithBytesFromABCallback = GetBytesFromABForAbwy0;
+                LoadTask task = LoadTask.CreateTaskCalRoot(CompressHelper.projectionConfigForResName, OnResNameConfigLoaded, null);
+                task.GetLoadTaskWithBytesFromABCallback = GetBytesFromABForResNameConfig;
                 ctx.LoaderManager.LoadFile(task);
             }
             else
             {
-                GV_OnLoadingLocalAssetConfigLoaded();
+                OnLoadingLocalAssetConfigLoaded();
             }
         }
 
-        private void GetBytesFromABForAbwy0(LoadTask task)
+        private void GetBytesFromABForResNameConfig(LoadTask task)
         {
             if (task.bytesFromAB != null)
             {
-                string AWYTxt = System.Text.Encoding.UTF8.GetString(task.bytesFromAB);
-                parsAbwyText(AWYTxt, task.bytesFromAB);
+                string content = System.Text.Encoding.UTF8.GetString(task.bytesFromAB);
+                parseResNameConfigText(content, task.bytesFromAB);
             }
         }
 
-        private void GV_abwyLoaded(LoadTask task)
+        private void OnResNameConfigLoaded(LoadTask task)
         {
             WWW www = task.www;
             var content = www.text;
-            parsAbwyText(content, www.bytes);
+            parseResNameConfigText(content, www.bytes);
 
             www.Dispose();
             www = null;
         }
 
-        private void parsAbwyText(string content, byte[] bytes)
+        private void parseResNameConfigText(string content, byte[] bytes)
         {
             // If the text does not contain the literal marker line "GameName|xxwy|-", the content
             // is treated as XOR-encoded.
-            if (!GV_resCfgPattern.IsMatch(content))
+            if (!resCfgPattern.IsMatch(content))
             {
                 content = DeCode(bytes, CompressHelper.GetKeyStr);
             }
@@ -705,7 +705,7 @@ namespace Game.Logic
                 }
             }
 
-            GV_OnLoadingLocalAssetConfigLoaded();
+            OnLoadingLocalAssetConfigLoaded();
         }
 
         private void initChange_rhInfoToOldInfo(JsonData jsonData)
@@ -753,11 +753,11 @@ namespace Game.Logic
             }
         }
 
-        private void GV_OnLoadingLocalAssetConfigLoaded()
+        private void OnLoadingLocalAssetConfigLoaded()
         {
             if (InitCompleted != null)
             {
-                if (ctx.IsDebug) Debug.Log("--------GV_OnLoadingLocalAssetConfigLoaded-------");
+                if (ctx.IsDebug) Debug.Log("--------OnLoadingLocalAssetConfigLoaded-------");
                 // InitCompleted is deferred one frame rather than called inside the load callback.
                 // With no subscriber, init finishes silently.
                 ctx.InvokeNextFrame(InitCompleted);
@@ -842,8 +842,8 @@ namespace Game.Logic
                         for (int i = 0; i < totalAb; i++)
                         {
                             JsonData jd = mustNeedAB[i];
-                            LoadTask task3 = LoadTask.CreateTaskCalRoot(jd.ToString(), SuccLoad_MustAB, FailureLoad_MustAB);
-                            ctx.LoaderManager.LoadFromStreaming(task3);
+                            LoadTask abTask = LoadTask.CreateTaskCalRoot(jd.ToString(), SuccLoad_MustAB, FailureLoad_MustAB);
+                            ctx.LoaderManager.LoadFromStreaming(abTask);
                         }
                     }
                 }
@@ -861,8 +861,8 @@ namespace Game.Logic
                     for (int i = 0; i < totalAb; i++)
                     {
                         JsonData jd = otherAB[i];
-                        LoadTask task3 = LoadTask.CreateTaskCalRoot(jd.ToString(), SuccLoad_MustAB, FailureLoad_MustAB);
-                        ctx.LoaderManager.LoadFromStreaming(task3);
+                        LoadTask abTask = LoadTask.CreateTaskCalRoot(jd.ToString(), SuccLoad_MustAB, FailureLoad_MustAB);
+                        ctx.LoaderManager.LoadFromStreaming(abTask);
                     }
                 }
             }
@@ -947,7 +947,7 @@ namespace Game.Logic
             return System.Text.Encoding.UTF8.GetString(resultBytes);
         }
 
-        public static string GV_UrlEncode(string str)
+        public static string UrlEncode(string str)
         {
             // Null and empty input both return an empty string.
             if (str == null || str.Length == 0)

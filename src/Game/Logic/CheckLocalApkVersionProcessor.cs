@@ -62,7 +62,7 @@ namespace Game.Logic
 			}
 			string jsonStr = Encoding.UTF8.GetString(bytes);
 			// 兼容未加密的老APK
-			if (!CSPreLoadConfig.GV_apkPattern.IsMatch(jsonStr))
+			if (!CSPreLoadConfig.apkPattern.IsMatch(jsonStr))
 			{
 				jsonStr = CSPreLoadConfig.DeCode(bytes, CompressHelper.GetKeyStr);
 			}

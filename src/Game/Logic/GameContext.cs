@@ -854,7 +854,7 @@ namespace Game.Logic
                 string text = Encoding.UTF8.GetString(bytes);
                 // The stored file may be plain or encoded. Text that already matches the APK
                 // pattern is used as is; anything else is decoded with the key first.
-                if (!CSPreLoadConfig.GV_apkPattern.IsMatch(text))
+                if (!CSPreLoadConfig.apkPattern.IsMatch(text))
                 {
                     text = CSPreLoadConfig.DeCode(bytes, CompressHelper.GetKeyStr);
                     bytes = Encoding.UTF8.GetBytes(text);
@@ -883,7 +883,7 @@ namespace Game.Logic
             byte[] bytes = task.www.bytes;
             string result = task.www.text;
             // 兼容①未加密的老APK②与ios压包的加密方式相同
-            if (!CSPreLoadConfig.GV_apkPattern.IsMatch(result))
+            if (!CSPreLoadConfig.apkPattern.IsMatch(result))
             {
                 result = CSPreLoadConfig.DeCode(bytes, CompressHelper.GetKeyStr);
             }
