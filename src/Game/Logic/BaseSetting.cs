@@ -7,7 +7,7 @@ namespace Game.Logic
 	/// </summary>
 	public class BaseSetting
 	{
-		public bool IdDebug;
+		public bool IsDebug;
 		public string ApkVersion;
 		public string ResVersion;
 		public bool CheckApk;
@@ -19,7 +19,7 @@ namespace Game.Logic
 		public BaseSetting(string json)
 		{
 			JsonData data = JsonMapper.ToObject(json);
-			this.IdDebug = Get(data, "is_debug") == "true";
+			this.IsDebug = Get(data, "is_debug") == "true";
 			this.ApkVersion = Get(data, "apk_version");
 			this.ResVersion = Get(data, "res_version");
 			this.CheckApk = Get(data, "check_apk") == "true";

@@ -280,10 +280,10 @@ namespace Game.Logic
         {
             get { return checkShowCharge; }
         }
-        private string checkShowSDT = "true";
+        private string checkShowSDK = "true";
         public string CheckShowSDK
         {
-            get { return checkShowSDT; }
+            get { return checkShowSDK; }
         }
         private string checkAssetMd5 = "true";
         public string CheckAssetMd5
@@ -347,12 +347,12 @@ namespace Game.Logic
         public string Location = "cn";
 
 
-        private bool needRege = true;
+        private bool needHotswap = true;
 
         public bool NeedHotswap
         {
-            get { return needRege; }
-            set { needRege = value; }
+            get { return needHotswap; }
+            set { needHotswap = value; }
         }
 
         /// <summary>
@@ -451,18 +451,18 @@ namespace Game.Logic
             get { return dmAssetLoader; }
         }
 
-        CSAlertWindow alertWidnow;
+        CSAlertWindow alertWindow;
         [DoNotToLua]
         public CSAlertWindow AlertWindow
         {
             // Created on first use and reused after that.
             get
             {
-                if (alertWidnow == null)
+                if (alertWindow == null)
                 {
-                    alertWidnow = new CSAlertWindow();
+                    alertWindow = new CSAlertWindow();
                 }
-                return alertWidnow;
+                return alertWindow;
             }
         }
 
@@ -629,7 +629,7 @@ namespace Game.Logic
             // Uses remoteResVersion as it is when the call is made, so it depends on the remote
             // setting having been read first.
             string root = this.PatchPath + "/" + this.RemoteResVersion;
-            LoadTask task = new LoadTask(root, targetName, OnRemoteSpriteLoaded, OnOnRemoteSpriteLoadFailure);
+            LoadTask task = new LoadTask(root, targetName, OnRemoteSpriteLoaded, OnRemoteSpriteLoadFailure);
             task.DataGetedCallBack = callBack;
             this.LoaderManager.LoadFile(task);
         }
@@ -638,7 +638,7 @@ namespace Game.Logic
         /// On failure the callback still fires, with null, so the caller can fall back. The error
         /// is logged only in debug.
         /// </summary>
-        private void OnOnRemoteSpriteLoadFailure(LoadTask task)
+        private void OnRemoteSpriteLoadFailure(LoadTask task)
         {
             //由上层来处理但下层记录
 
@@ -674,9 +674,9 @@ namespace Game.Logic
         /// </summary>
         private void DealPatchVersion()
         {
-            HotswapProcessor loadpacthProcessor = new HotswapProcessor(InitLocalAssetDict);
+            HotswapProcessor hotswapProcessor = new HotswapProcessor(InitLocalAssetDict);
 
-            AssetUpdater updater = new AssetUpdater(loadpacthProcessor.Deal);
+            AssetUpdater updater = new AssetUpdater(hotswapProcessor.Deal);
             updater.DoCheck();
         }
 
@@ -899,7 +899,7 @@ namespace Game.Logic
         public void ConvertLocalBaseSetting(BaseSetting setting)
         {
             //包含共同的部分
-            this.isDebug = setting.IdDebug;
+            this.isDebug = setting.IsDebug;
             apkVersion = setting.ApkVersion;
             resVersion = setting.ResVersion;
 
@@ -979,7 +979,7 @@ namespace Game.Logic
                 }
                 if (map.Contains("check_show_sdk"))
                 {
-                    this.checkShowSDT = map["check_show_sdk"].ToString();
+                    this.checkShowSDK = map["check_show_sdk"].ToString();
                 }
                 if (map.Contains("check_asset_md5"))
                 {
@@ -992,11 +992,11 @@ namespace Game.Logic
                     // "False" or "0", turns it on.
                     if ("false".Equals(hotswap))
                     {
-                        this.needRege = false;
+                        this.needHotswap = false;
                     }
                     else
                     {
-                        this.needRege = true;
+                        this.needHotswap = true;
                     }
                 }
 
@@ -1142,13 +1142,13 @@ namespace Game.Logic
         /// The incoming ids and name are remapped through the lookup tables. Values without an
         /// entry pass through unchanged.
         /// </summary>
-        private void doCheckChangeInfo(string fpChannleIdTmp, string channelGroupIdTmp, string pfNameTmp)
+        private void doCheckChangeInfo(string pfChannleIdTmp, string channelGroupIdTmp, string pfNameTmp)
         {
-            Debug.Log("before change:   id = " + fpChannleIdTmp + ", subId = " + channelGroupId + ", name = " + pfNameTmp);
+            Debug.Log("before change:   id = " + pfChannleIdTmp + ", subId = " + channelGroupId + ", name = " + pfNameTmp);
             //平台id为key，方便排查所属渠道
-            if (rhPlatformIdToOldPlatformIdDic.ContainsKey(fpChannleIdTmp))
+            if (rhPlatformIdToOldPlatformIdDic.ContainsKey(pfChannleIdTmp))
             {
-                fpChannleIdTmp = rhPlatformIdToOldPlatformIdDic[fpChannleIdTmp];
+                pfChannleIdTmp = rhPlatformIdToOldPlatformIdDic[pfChannleIdTmp];
             }
             if (rhSubPlatformIdToOldSubPlatformIdDic.ContainsKey(channelGroupIdTmp))
             {
@@ -1158,8 +1158,8 @@ namespace Game.Logic
             {
                 pfNameTmp = rhPlatformNameToOldPlatformNameDic[pfNameTmp];
             }
-            Debug.Log("after change:   id = " + fpChannleIdTmp + ", subId = " + channelGroupIdTmp + ", name = " + pfNameTmp + ", pfChannleId = " + pfChannleId);
-            pfChannleId = fpChannleIdTmp;
+            Debug.Log("after change:   id = " + pfChannleIdTmp + ", subId = " + channelGroupIdTmp + ", name = " + pfNameTmp + ", pfChannleId = " + pfChannleId);
+            pfChannleId = pfChannleIdTmp;
             channelGroupId = channelGroupIdTmp;
             pfName = pfNameTmp;
         }
@@ -1380,7 +1380,7 @@ namespace Game.Logic
 
         public void GetStreamingAssetsData(string url, Action<Texture> callbackTmp, int width, int height)
         {
-            LoadTask loadTask = LoadTask.CreateTaskCalRoot(url, new System.Action<LoadTask>(this.OnImageLoaded), new System.Action<LoadTask>(this.OnImageLoadedFalure));
+            LoadTask loadTask = LoadTask.CreateTaskCalRoot(url, new System.Action<LoadTask>(this.OnImageLoaded), new System.Action<LoadTask>(this.OnImageLoadFailure));
             loadTask.width = width;
             loadTask.height = height;
             loadTask.textureGetedCallBack = callbackTmp;
@@ -1391,7 +1391,7 @@ namespace Game.Logic
         /// <summary>
         /// The failure callback always gets null, after the WWW has been disposed.
         /// </summary>
-        private void OnImageLoadedFalure(LoadTask obj)
+        private void OnImageLoadFailure(LoadTask obj)
         {
             obj.www.Dispose();
             obj.textureGetedCallBack(null);
