@@ -42,8 +42,8 @@ public class CompressHelper
     private static byte[] resourceAt = new byte[] { 95, 114, 101, 115, 111, 117, 114, 99, 101, 115, 46, 97, 115, 115, 101, 116 };
 
     /// <summary>
-    /// Width of each length prefix. BitConverter.GetBytes(int) yields 4 bytes, so any value above 4
-    /// would overrun the written array, and DeCompress always reads 4 bytes.
+    /// Width of each length prefix, written by Compress and read by DeCompress.
+    /// BitConverter.GetBytes(int) yields 4 bytes, so any value above 4 would overrun the written array.
     /// </summary>
     public static int nameLen = 4;
     /// <summary>
@@ -55,12 +55,12 @@ public class CompressHelper
     /// stay the same on both sides.
     /// </summary>
     private static byte[] simulationHeadBytes = new byte[] { 85, 110, 105, 116, 121, 70, 83, 94, 64, 94, 64, 94, 64, 94, 64, 94, 70, 53, 46, 120, 46, 120, 94, 64, 53, 46, 52, 46, 54, 102, 51 };
-    static System.Security.Cryptography.MD5 resMdFive;
+    static System.Security.Cryptography.MD5 resMd5;
     /// <summary>
     /// Source of words for bundle names. GetNewFilePath removes each word it uses, so within one
     /// process no word is used twice, and the list only shrinks.
     /// </summary>
-    static List<string> worldList =
+    static List<string> wordList =
         new List<string>()
         {
             "GraphicAdventure",
@@ -889,7 +889,7 @@ public class CompressHelper
         // The stream is created lazily and set back to null after each bundle is written, so the
         // next file starts a new bundle.
         MemoryStream packMemoryStream = null;
-        // Passed to GetNewFilePath, which only uses it as the name once worldList is empty.
+        // Passed to GetNewFilePath, which only uses it as the name once wordList is empty.
         uint packIndex = 0;
         uint totalForCompressIndex = 0;
         Random rd = new Random();
@@ -1025,16 +1025,16 @@ public class CompressHelper
     }
 
     /// <summary>
-    /// Builds a bundle file name from one, two or three words taken from worldList, with optional
+    /// Builds a bundle file name from one, two or three words taken from wordList, with optional
     /// random letters or a fake extension. Each word used is removed from the list. Once the list
     /// is empty, the name is just the index.
     /// </summary>
     static private string GetNewFilePath(uint index, Random rd, string sourceFileName)
     {
         string res = string.Empty;
-        if (worldList.Count > 0)
+        if (wordList.Count > 0)
         {
-            var picList = new List<string>()
+            var extensionList = new List<string>()
             {
                 ".ab",
                 ".cg",
@@ -1047,13 +1047,13 @@ public class CompressHelper
             // Next(1, 10) returns 1 to 9, so a one-word name has a 1 in 9 chance, two words 2 in 9
             // (values 2 and 3), and three words 6 in 9. With only one or two words left, the
             // range stops at the names that they can make.
-            var randomNum = rd.Next(1, worldList.Count == 1 ? 2 : worldList.Count == 2 ? 4 : 10);
+            var randomNum = rd.Next(1, wordList.Count == 1 ? 2 : wordList.Count == 2 ? 4 : 10);
             if (randomNum == 1)
             {
-                int worldIdx = rd.Next(0, worldList.Count);
-                var firstWool = worldList[worldIdx];
+                int wordIdx = rd.Next(0, wordList.Count);
+                var firstWord = wordList[wordIdx];
 
-                worldList.Remove(firstWool);
+                wordList.Remove(firstWord);
 
                 int len = rd.Next(2, 4);
 
@@ -1061,73 +1061,73 @@ public class CompressHelper
 
                 if (rd.Next(0, 2) == 0)
                 {
-                    res += str1.Substring(0, 1).ToUpper() + str1.Substring(1) + firstWool + picList[rd.Next(0, picList.Count)];
+                    res += str1.Substring(0, 1).ToUpper() + str1.Substring(1) + firstWord + extensionList[rd.Next(0, extensionList.Count)];
                 }
                 else
                 {
-                    res += str1.ToUpper() + "-" + firstWool + picList[rd.Next(0, picList.Count)];
+                    res += str1.ToUpper() + "-" + firstWord + extensionList[rd.Next(0, extensionList.Count)];
                 }
             }
             else if (randomNum < 4)
             {
-                int worldIdx = rd.Next(0, worldList.Count);
-                var firstWool = worldList[worldIdx];
-                worldList.Remove(firstWool);
+                int wordIdx = rd.Next(0, wordList.Count);
+                var firstWord = wordList[wordIdx];
+                wordList.Remove(firstWord);
 
-                worldIdx = rd.Next(0, worldList.Count);
-                var secondWord = worldList[worldIdx];
-                worldList.Remove(secondWord);
+                wordIdx = rd.Next(0, wordList.Count);
+                var secondWord = wordList[wordIdx];
+                wordList.Remove(secondWord);
                 var randomType = rd.Next(0, 4);
                 if (randomType == 0)
                 {
-                    res += firstWool + secondWord;
+                    res += firstWord + secondWord;
                 }
                 else if (randomType == 1)
                 {
-                    res += firstWool + "_" + secondWord;
+                    res += firstWord + "_" + secondWord;
                 }
                 else if (randomType == 2)
                 {
-                    res += firstWool + secondWord + GetRandomString(2, true, false, false, false, string.Empty);
+                    res += firstWord + secondWord + GetRandomString(2, true, false, false, false, string.Empty);
                 }
                 else
                 {
-                    res += firstWool + "_" + secondWord + picList[rd.Next(0, picList.Count)];
+                    res += firstWord + "_" + secondWord + extensionList[rd.Next(0, extensionList.Count)];
                 }
             }
             else
             {
-                int worldIdx = rd.Next(0, worldList.Count);
-                var firstWool = worldList[worldIdx];
+                int wordIdx = rd.Next(0, wordList.Count);
+                var firstWord = wordList[wordIdx];
 
-                worldList.Remove(firstWool);
+                wordList.Remove(firstWord);
 
-                worldIdx = rd.Next(0, worldList.Count);
-                var secondWord = worldList[worldIdx];
+                wordIdx = rd.Next(0, wordList.Count);
+                var secondWord = wordList[wordIdx];
 
-                worldList.Remove(secondWord);
+                wordList.Remove(secondWord);
 
-                worldIdx = rd.Next(0, worldList.Count);
-                var threeWord = worldList[worldIdx];
+                wordIdx = rd.Next(0, wordList.Count);
+                var thirdWord = wordList[wordIdx];
 
-                worldList.Remove(threeWord);
+                wordList.Remove(thirdWord);
 
                 var randomType = rd.Next(0, 4);
                 if (randomType == 0)
                 {
-                    res += firstWool + secondWord + threeWord;
+                    res += firstWord + secondWord + thirdWord;
                 }
                 else if (randomType == 1)
                 {
-                    res += firstWool + "_" + secondWord + "_" + threeWord;
+                    res += firstWord + "_" + secondWord + "_" + thirdWord;
                 }
                 else if (randomType == 2)
                 {
-                    res += firstWool + secondWord + threeWord + picList[rd.Next(0, picList.Count)];
+                    res += firstWord + secondWord + thirdWord + extensionList[rd.Next(0, extensionList.Count)];
                 }
                 else
                 {
-                    res += firstWool + "_" + secondWord + "_" + threeWord + GetRandomString(3, true, false, false, false, string.Empty);
+                    res += firstWord + "_" + secondWord + "_" + thirdWord + GetRandomString(3, true, false, false, false, string.Empty);
                 }
             }
         }
@@ -1169,9 +1169,9 @@ public class CompressHelper
     /// </summary>
     public static string GetMd5String(string str)
     {
-        if (resMdFive == null)
-            resMdFive = MD5.Create();
-        byte[] bs = resMdFive.ComputeHash(Encoding.Default.GetBytes(str));
+        if (resMd5 == null)
+            resMd5 = MD5.Create();
+        byte[] bs = resMd5.ComputeHash(Encoding.Default.GetBytes(str));
         StringBuilder sb = new StringBuilder();
         for (int i = 0; i < bs.Length; i++)
         {
@@ -1220,7 +1220,7 @@ public class CompressHelper
     /// </summary>
     public static void DeCompress(string targetPath, MemoryStream ms, System.Action callback=null)
     {
-        byte[] StreamLenBytes = new byte[4];
+        byte[] lenBytes = new byte[nameLen];
         ms.Position = 0;
         // The header sits only at the start of the stream, so it is skipped once. This stream must
         // therefore hold exactly one bundle.
@@ -1235,20 +1235,20 @@ public class CompressHelper
                 if (simulationHeadBytes.Length > 0)
                 {
                     needRead = false;
-                    byte[] bytee = new byte[simulationHeadBytes.Length];
-                    ms.Read(bytee, 0, bytee.Length);
+                    byte[] headBytes = new byte[simulationHeadBytes.Length];
+                    ms.Read(headBytes, 0, headBytes.Length);
                 }
             }
             //读取文件名字长度
-            ms.Read(StreamLenBytes, 0, StreamLenBytes.Length);
-            int fileLen = BitConverter.ToInt32(StreamLenBytes, 0);
-            byte[] fileNameContext = new byte[fileLen];
+            ms.Read(lenBytes, 0, lenBytes.Length);
+            int fileNameLen = BitConverter.ToInt32(lenBytes, 0);
+            byte[] fileNameContext = new byte[fileNameLen];
             ms.Read(fileNameContext, 0, fileNameContext.Length);
 
-            var temp = Game.Logic.CSPreLoadConfig.DeCode(fileNameContext, GetKeyStr);
+            var decodedName = Game.Logic.CSPreLoadConfig.DeCode(fileNameContext, GetKeyStr);
 
             // Removes the key that Compress appended before encoding.
-            var fileName = temp.Substring(0, temp.Length - GetKeyStr.Length);
+            var fileName = decodedName.Substring(0, decodedName.Length - GetKeyStr.Length);
             var outPath = targetPath + "/" + fileName;
             // Rejects rooted names and names that resolve outside targetPath, such as ones
             // containing "..". One such entry aborts the whole unpack, and entries already written
@@ -1262,9 +1262,9 @@ public class CompressHelper
 			if(Directory.Exists(folder) == false)
 				Directory.CreateDirectory(folder);
 
-            ms.Read(StreamLenBytes, 0, 4);
+            ms.Read(lenBytes, 0, lenBytes.Length);
             //读取文件Context 长度
-            int fileContextLen = BitConverter.ToInt32(StreamLenBytes, 0);
+            int fileContextLen = BitConverter.ToInt32(lenBytes, 0);
             //读取文件Context
             byte[] fileContext = new byte[fileContextLen];
             ms.Read(fileContext, 0, fileContextLen);
