@@ -55,9 +55,7 @@ namespace Game.Asset
                 // keep running.
                 GameObject.DontDestroyOnLoad(loaderProxy);
 
-                AssetLoader al = loaderProxy.AddComponent<AssetLoader>();
-				
-				_instance = al;
+                _instance = loaderProxy.AddComponent<AssetLoader>();
 				_instance.Initialize();
 			}
 
@@ -248,7 +246,7 @@ namespace Game.Asset
 						#region 本地资源加载
 						//备注 直接判断是否是从cs压缩本地包中加载资源 这样不会走writepath中的资源
 						//这样的话 只需要检查cs压缩包是否正常即可 且外部不会访问到沙盒中的资源了
-						if (CSPreLoadConfig.isCompressAssets && isInStreamingAssets == true)
+						if (CSPreLoadConfig.isCompressAssets && isInStreamingAssets)
 						{
 							GameContext.GetInstance().PreLoadConfig.LoadAssetInCompressAB(loadAsset, GetBytesFromABCallback);
 						}

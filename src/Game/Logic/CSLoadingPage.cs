@@ -91,7 +91,6 @@ namespace Game.Logic
         void LoadLogo()
         {
             string url = string.Format(this.logoPngPath, ctx.GameName);
-            string root = GetRoot(url);
             LoadTask loadTask = LoadTask.CreateTaskCalRoot(url,
                 this.OnLogoSpriteLoaded, null);
             loadTask.GetLoadTaskWithBytesFromABCallback = this.GetBytesFromABForLogo;
@@ -162,7 +161,6 @@ namespace Game.Logic
             {
                 url = string.Format(this.loginJpgPath, ctx.GameName);
             }
-            string root = GetRoot(url);
             LoadTask loadTask = LoadTask.CreateTaskCalRoot(url,
                 this.OnLoginLoaded, null);
             loadTask.GetLoadTaskWithBytesFromABCallback = this.GetBytesFromABForLoginBg;
@@ -215,7 +213,6 @@ namespace Game.Logic
             {
                 url = string.Format(this.bgJpgPath, ctx.GameName);
             }
-            string root = GetRoot(url);
             LoadTask loadTask = LoadTask.CreateTaskCalRoot(url,
                 this.OnBgLoaded, this.LoadLoadingBgFailureCallback);
             loadTask.GetLoadTaskWithBytesFromABCallback = this.GetBytesFromABForLoadingBg;
@@ -286,7 +283,6 @@ namespace Game.Logic
             this.msg2.text = "各大职业各具特色，帅哥？萌妹？性别随你选。";
             //tips
             string url = "single$txt$loading_tips_config.txt.single";
-            string root = GetRoot(url);
             LoadTask loadTask = LoadTask.CreateTaskCalRoot(url,
                 this.OnMsgDataLoaded, null);
             loadTask.GetLoadTaskWithBytesFromABCallback = this.GetBytesFromABForTips;
@@ -337,7 +333,6 @@ namespace Game.Logic
             this.msg2.text = "五大职业各具特色，帅哥？萌妹？性别随你选。";
             //tips
             string url = "single$txt$loading_tips_config.txt.single";
-            string root = GetRoot(url);
             LoadTask loadTask = LoadTask.CreateTaskCalRoot(url,
                 this.OnMsgDataLoaded, null);
             this.ctx.LoaderManager.LoadFile(loadTask);
@@ -361,8 +356,7 @@ namespace Game.Logic
         /// </summary>
         void InitLoadingPageTips(UnityEngine.Object[] mObj)
         {
-            string json = "[]";
-            json = (mObj[0] as TextAsset).text;
+            string json = (mObj[0] as TextAsset).text;
             JsonData jd = JsonMapper.ToObject(json);
             int length = jd.Count;
             for (int i = 0; i < length; i++)

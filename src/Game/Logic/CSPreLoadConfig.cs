@@ -831,20 +831,18 @@ namespace Game.Logic
         {
             if (isCompressAssets)
             {
+                isNeedDecompress = CheckNeedDeCompress();
+                // Under IsVerifyForCS the must-have archives are only cached in memory, never
+                // unpacked. Otherwise they load only when the probe files are missing.
+                if (GameContext.IsVerifyForCS || isNeedDecompress)
                 {
-                    isNeedDecompress = CheckNeedDeCompress();
-                    // Under IsVerifyForCS the must-have archives are only cached in memory, never
-                    // unpacked. Otherwise they load only when the probe files are missing.
-                    if (GameContext.IsVerifyForCS || isNeedDecompress)
+                    cntLoadedAb = 0;
+                    totalAb = mustNeedAB.Count;
+                    for (int i = 0; i < totalAb; i++)
                     {
-                        cntLoadedAb = 0;
-                        totalAb = mustNeedAB.Count;
-                        for (int i = 0; i < totalAb; i++)
-                        {
-                            JsonData jd = mustNeedAB[i];
-                            LoadTask abTask = LoadTask.CreateTaskCalRoot(jd.ToString(), SuccLoad_MustAB, FailureLoad_MustAB);
-                            ctx.LoaderManager.LoadFromStreaming(abTask);
-                        }
+                        JsonData jd = mustNeedAB[i];
+                        LoadTask abTask = LoadTask.CreateTaskCalRoot(jd.ToString(), SuccLoad_MustAB, FailureLoad_MustAB);
+                        ctx.LoaderManager.LoadFromStreaming(abTask);
                     }
                 }
             }

@@ -259,8 +259,7 @@ namespace Game.Logic
             get
             {
                 // The verify switch is a string. Only the exact value "true" counts as on.
-                var isVerify = GetInstance().CheckVerify.Equals("true");
-                return isVerify;
+                return GetInstance().CheckVerify.Equals("true");
             }
         }
 
@@ -566,8 +565,6 @@ namespace Game.Logic
 
             baseCanvas = canvasContainer.transform.Find("BaseCanvas").gameObject;
 
-            this.editorResPath = Directory.GetCurrentDirectory().Replace("\\", "/") + "/../release/" + Utils.GetPlatform();
-
             this.uiCamera = GameObject.Find("UICamera").GetComponent<Camera>();
             GameObject.DontDestroyOnLoad(uiCamera);
             GameObject.DontDestroyOnLoad(GameObject.Find("EventSystem").gameObject);
@@ -660,7 +657,7 @@ namespace Game.Logic
         {
             WWW www = task.www;
             Texture2D texture = www.texture;
-            UnityEngine.Object obj = (UnityEngine.Object)Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+            UnityEngine.Object obj = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
             if (task.DataGetedCallBack != null)
             {
                 task.DataGetedCallBack(obj);
@@ -1235,7 +1232,6 @@ namespace Game.Logic
         public static void ScanLocalFile(GameDictionary dict, DirectoryInfo dir)
         {
             FileInfo[] fileInfo = dir.GetFiles();
-            DirectoryInfo[] dirInfo = dir.GetDirectories();
 
             foreach (FileInfo info in fileInfo)
             {
@@ -1256,9 +1252,8 @@ namespace Game.Logic
             luaState.doString("collectgarbage();");
         }
 
-        public void GetRemoteTxt(string url, Action<string> acallback, int tryCount)
+        public void GetRemoteTxt(string url, Action<string> callback, int tryCount)
         {
-            var callback = acallback;
             RequestInfo info = new RequestInfo();
             info.useRandom = false;
             info.path = url;
@@ -1294,9 +1289,8 @@ namespace Game.Logic
         }
 
         //另一个重试CDN配置的接口
-        public void GetRemoteTxtWithAlertTxt(string url, Action<string> acallback, int tryCount, string alertTxt)
+        public void GetRemoteTxtWithAlertTxt(string url, Action<string> callback, int tryCount, string alertTxt)
         {
-            var callback = acallback;
             RequestInfo info = new RequestInfo();
             info.useRandom = false;
             info.path = url;
@@ -1333,17 +1327,16 @@ namespace Game.Logic
             this.GetRemoteData(url, callbackTmp, 1, string.Empty);//默认重试一次
         }
 
-        public void GetRemoteData(string url, Action<WWW> callbackTmp, int tryCount, string alertTxt)
+        public void GetRemoteData(string url, Action<WWW> callback, int tryCount, string alertTxt)
         {
-            var callback = callbackTmp;
             RequestInfo info = new RequestInfo();
             info.useRandom = false;
             //最后一个/
-            int of = url.LastIndexOf('/');
-            if (of != -1)
+            int lastSlash = url.LastIndexOf('/');
+            if (lastSlash != -1)
             {
-                string basePath = url.Substring(0, of + 1);
-                string fileName = url.Substring(of + 1);
+                string basePath = url.Substring(0, lastSlash + 1);
+                string fileName = url.Substring(lastSlash + 1);
                 //为了显示area_port.txt这样无后缀文件不错乱
                 info.path = string.Concat(basePath, LoadTask.ToLocalPath(fileName));
             }
@@ -1380,11 +1373,11 @@ namespace Game.Logic
 
         public void GetStreamingAssetsData(string url, Action<Texture> callbackTmp, int width, int height)
         {
-            LoadTask loadTask = LoadTask.CreateTaskCalRoot(url, new System.Action<LoadTask>(this.OnImageLoaded), new System.Action<LoadTask>(this.OnImageLoadFailure));
+            LoadTask loadTask = LoadTask.CreateTaskCalRoot(url, this.OnImageLoaded, this.OnImageLoadFailure);
             loadTask.width = width;
             loadTask.height = height;
             loadTask.textureGetedCallBack = callbackTmp;
-            loadTask.GetLoadTaskWithBytesFromABCallback = new System.Action<LoadTask>(this.GetBytesFromABForImage);
+            loadTask.GetLoadTaskWithBytesFromABCallback = this.GetBytesFromABForImage;
             this.LoaderManager.LoadFromStreaming(loadTask);
         }
 

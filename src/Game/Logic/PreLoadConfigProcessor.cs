@@ -20,13 +20,13 @@ namespace Game.Logic
 			this.ctx.PreLoadConfig = new CSPreLoadConfig();
             // Subscribe before starting the load, so a completion raised inside DoLoadConfig still
             // reaches Fire.
-            this.ctx.PreLoadConfig.InitCompleted += new Action(this.Fire);
+            this.ctx.PreLoadConfig.InitCompleted += this.Fire;
             this.ctx.PreLoadConfig.DoLoadConfig();
 		}
 
 		public void AddEndEvent(Action action)
 		{
-			this.action = (Action)Delegate.Combine(this.action, action);
+			this.action += action;
 		}
 
 		/// <summary>
