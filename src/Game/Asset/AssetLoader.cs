@@ -149,7 +149,7 @@ namespace Game.Asset
 						}
 						else
 						{
-							bool succe = false;
+							bool succeeded = false;
 							www = new WWW(url);
 							yield return www;
 							if (www.error == null && www.isDone)
@@ -175,10 +175,10 @@ namespace Game.Asset
 
 									HandleWwwContentRemoteByObjs(physicalPath, loadAsset.holdTime, reqObjs, bundle);
 									reqObjs = null;
-									succe = true;
+									succeeded = true;
 								}
 							}
-							if (!succe)
+							if (!succeeded)
 							{
 								//请求三次
 								string urlTmp = null;
@@ -216,13 +216,13 @@ namespace Game.Asset
 
 											HandleWwwContentRemoteByObjs(physicalPath, loadAsset.holdTime, reqObjs, bundle);
 											reqObjs = null;
-											succe = true;
+											succeeded = true;
 											break;
 										}
 									}
 								}
 							}
-							if (!succe)
+							if (!succeeded)
 							{
 								// After the final failure the path is registered in AssetPool as
 								// an empty asset.
@@ -329,7 +329,7 @@ namespace Game.Asset
 								// PatchPath/PatchVersion/physicalPath.
 								VersionAsset versionAsset = GameContext.GetInstance().GetVersionAsset(physicalPath);
 								url = GameContext.GetInstance().PatchPath + "/" + versionAsset.PatchVersion + "/" + physicalPath;
-								bool succe = false;
+								bool succeeded = false;
 								www = new WWW(url);
 								yield return www;
 								if (www.error == null && www.isDone && www.assetBundle != null)
@@ -355,10 +355,10 @@ namespace Game.Asset
 									// 把数据写向本地
 									string targetFile = GameContext.GetInstance().LocalResPath + "/" + physicalPath;
 									File.WriteAllBytes(targetFile, www.bytes);
-									succe = true;
+									succeeded = true;
 								}
 								_loadingSet.Remove(physicalPath);
-								if (!succe)
+								if (!succeeded)
 								{
 									//从patch读取三次
 									string urlTmp = null;
@@ -394,12 +394,12 @@ namespace Game.Asset
 											//把数据写向本地
 											string targetFile = GameContext.GetInstance().LocalResPath + "/" + physicalPath;
 											File.WriteAllBytes(targetFile, www.bytes);
-											succe = true;
+											succeeded = true;
 											break;
 										}
 									}
 								}
-								if (!succe)
+								if (!succeeded)
 								{
 									AssetPool.AddEmptyAsset(physicalPath);
 									Debug.LogError("[ERROR]Asset load failed2 " + www.url + " " + www.error + " " + "\r\n[/ERROR]");

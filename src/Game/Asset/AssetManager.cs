@@ -44,7 +44,7 @@ namespace Game.Asset
         /// <summary>
         /// -----------------subpack 资源加载归类相关-------------------
         /// </summary>
-        private static Dictionary<string, bool> hasPrintEffect = new Dictionary<string, bool>();
+        private static Dictionary<string, bool> hasPrintPath = new Dictionary<string, bool>();
         private static string subpack_str_Effect_Prefab = string.Empty;
         private static string subpack_str_Prefabs_UI = string.Empty;
         private static string subpack_str_Textures_UI = string.Empty;
@@ -70,16 +70,16 @@ namespace Game.Asset
 
         public static void GetAssetRecord(string physicalPath, System.Action callback)
         {
-            bool isExsit = false;
+            bool isExist = false;
             // Uses GameContext's LocalResPath, not this class's static field of the same name. A
             // file found here always goes through the loader, even when compressed assets are
             // enabled.
             string fullpath = GameContext.GetInstance().LocalResPath + "/" + physicalPath;
             if (File.Exists(fullpath))
             {
-                isExsit = true;
+                isExist = true;
             }
-            if (CSPreLoadConfig.isCompressAssets && !isExsit)
+            if (CSPreLoadConfig.isCompressAssets && !isExist)
             {
                 byte[] bytes =  GameContext.GetInstance().PreLoadConfig.GetBytesFromCompressAB(physicalPath);
                 if(bytes != null)
@@ -320,9 +320,9 @@ namespace Game.Asset
         {
             // One seen-set serves every category, so a path is written at most once, to the first
             // category below that matches it. Later categories that also match are skipped.
-            if (path.Contains("Effect/Prefab") && !hasPrintEffect.ContainsKey(path))
+            if (path.Contains("Effect/Prefab") && !hasPrintPath.ContainsKey(path))
             {
-                hasPrintEffect[path] = true;
+                hasPrintPath[path] = true;
                 // Only the file name is kept: "Effect/Prefab/fire/hit.prefab" gives <include
                 // file="hit.prefab"/>.
                 string[] array = path.Split(new char[] { '/' });
@@ -330,42 +330,42 @@ namespace Game.Asset
                 // whatever has gathered so far.
                 subpack_str_Effect_Prefab += "<include file=\"" + array[array.Length - 1] + "\"/>\n";
             }
-            if (path.Contains("Prefabs/UI") && !hasPrintEffect.ContainsKey(path))
+            if (path.Contains("Prefabs/UI") && !hasPrintPath.ContainsKey(path))
             {
-                hasPrintEffect[path] = true;
+                hasPrintPath[path] = true;
                 // Subfolders are kept: "Prefabs/UI/Bag/Main.prefab" gives <include
                 // file="Bag/Main.prefab"/>. Replace removes the prefix wherever it occurs, not
                 // only at the start.
                 string temp = path.Replace("Prefabs/UI/", string.Empty);
                 subpack_str_Prefabs_UI += "<include file=\"" + temp + "\"/>\n";
             }
-            if (path.Contains("Textures/UI") && !hasPrintEffect.ContainsKey(path))
+            if (path.Contains("Textures/UI") && !hasPrintPath.ContainsKey(path))
             {
-                hasPrintEffect[path] = true;
+                hasPrintPath[path] = true;
                 string[] array = path.Split(new char[] { '/' });
                 subpack_str_Textures_UI += "<include file=\"" + array[array.Length - 1] + "\"/>\n";
             }
-            if (path.Contains("Textures/BigBgPref") && !hasPrintEffect.ContainsKey(path))
+            if (path.Contains("Textures/BigBgPref") && !hasPrintPath.ContainsKey(path))
             {
-                hasPrintEffect[path] = true;
+                hasPrintPath[path] = true;
                 string[] array = path.Split(new char[] { '/' });
                 subpack_str_Textures_BigBgPref += "<include file=\"" + array[array.Length - 1] + "\"/>\n";
             }
-            if (path.Contains("Single/Atlas/BigBg") && !hasPrintEffect.ContainsKey(path))
+            if (path.Contains("Single/Atlas/BigBg") && !hasPrintPath.ContainsKey(path))
             {
-                hasPrintEffect[path] = true;
+                hasPrintPath[path] = true;
                 string[] array = path.Split(new char[] { '/' });
                 subpack_str_Single_Atlas_BigBg += "<include file=\"" + array[array.Length - 1] + "\"/>\n";
             }
-            if (path.Contains("Single/Atlas/BigNum") && !hasPrintEffect.ContainsKey(path))
+            if (path.Contains("Single/Atlas/BigNum") && !hasPrintPath.ContainsKey(path))
             {
-                hasPrintEffect[path] = true;
+                hasPrintPath[path] = true;
                 string[] array = path.Split(new char[] { '/' });
                 subpack_str_Single_Atlas_BigNum += "<include file=\"" + array[array.Length - 1] + "\"/>\n";
             }
-            if (path.Contains("Unit/Role") && !hasPrintEffect.ContainsKey(path))
+            if (path.Contains("Unit/Role") && !hasPrintPath.ContainsKey(path))
             {
-                hasPrintEffect[path] = true;
+                hasPrintPath[path] = true;
                 // Role paths under /Clips/ or /HeadClips/ are marked seen but not written, so no
                 // later category can record them either.
                 if (!path.Contains("/Clips/") && !path.Contains("/HeadClips/"))
@@ -374,9 +374,9 @@ namespace Game.Asset
                     subpack_str_Unit_Role += "<include file=\"" + temp + "\"/>\n";
                 }
             }
-            if (path.Contains("Textures/Icon") && !hasPrintEffect.ContainsKey(path))
+            if (path.Contains("Textures/Icon") && !hasPrintPath.ContainsKey(path))
             {
-                hasPrintEffect[path] = true;
+                hasPrintPath[path] = true;
                 // Icon paths under /Single/ are likewise marked seen but not written.
                 if (!path.Contains("/Single/"))
                 {
@@ -384,21 +384,21 @@ namespace Game.Asset
                     subpack_str_Textures_Icon += "<include file=\"" + temp + "\"/>\n";
                 }
             }
-            if (path.Contains("Unit/Npc") && !hasPrintEffect.ContainsKey(path))
+            if (path.Contains("Unit/Npc") && !hasPrintPath.ContainsKey(path))
             {
-                hasPrintEffect[path] = true;
+                hasPrintPath[path] = true;
                 string temp = path.Replace("Unit/Npc/", string.Empty);
                 subpack_str_Unit_Npc += "<include file=\"" + temp + "\"/>\n";
             }
-            if (path.Contains("Unit/Wing") && !hasPrintEffect.ContainsKey(path))
+            if (path.Contains("Unit/Wing") && !hasPrintPath.ContainsKey(path))
             {
-                hasPrintEffect[path] = true;
+                hasPrintPath[path] = true;
                 string temp = path.Replace("Unit/Wing/", string.Empty);
                 subpack_str_Unit_Wing += "<include file=\"" + temp + "\"/>\n";
             }
-            if (path.Contains("Unit/Ride") && !hasPrintEffect.ContainsKey(path))
+            if (path.Contains("Unit/Ride") && !hasPrintPath.ContainsKey(path))
             {
-                hasPrintEffect[path] = true;
+                hasPrintPath[path] = true;
                 string temp = path.Replace("Unit/Ride/", string.Empty);
                 subpack_str_Unit_Ride += "<include file=\"" + temp + "\"/>\n";
             }

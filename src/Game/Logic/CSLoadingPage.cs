@@ -187,13 +187,13 @@ namespace Game.Logic
                 UnityEngine.Object[] objs = www.assetBundle.LoadAllAssets();
                 // Same rule as OnBgLoaded: the bundle branch is used only when the bundle path
                 // chosen in InitLoadLogin exists locally; otherwise the WWW holds a plain jpg.
-                Sprite tmp_sp = objs[objs.Length - 1] as Sprite;
-                if (tmp_sp == null)
+                Sprite sprite = objs[objs.Length - 1] as Sprite;
+                if (sprite == null)
                 {
-                    tmp_sp = objs[0] as Sprite;
+                    sprite = objs[0] as Sprite;
                 }
 
-                this.loginSprite = tmp_sp;
+                this.loginSprite = sprite;
             }
             else
             {
@@ -248,13 +248,13 @@ namespace Game.Logic
                 // The local bundle's sprite is taken from the last loaded object, falling back to
                 // the first. This branch repeats the same File.Exists test LoadLoadingBG used to
                 // pick the URL, so it matches the file that was requested.
-                Sprite tmp_sp = objs[objs.Length - 1] as Sprite;
-                if (tmp_sp == null)
+                Sprite sprite = objs[objs.Length - 1] as Sprite;
+                if (sprite == null)
                 {
-                    tmp_sp = objs[0] as Sprite;
+                    sprite = objs[0] as Sprite;
                 }
 
-                this.panel.transform.Find("LoadingBg").GetComponent<Image>().sprite = tmp_sp;
+                this.panel.transform.Find("LoadingBg").GetComponent<Image>().sprite = sprite;
             }
             else
             {

@@ -18,10 +18,10 @@ namespace Game.Logic
         Action<string> completedAction;
         Thread readThread;
 
-        VersionReader versionDict;
+        VersionReader versionReader;
         static bool isRuning;
 
-        public CheckAssetMd5Processor(Action<string> completedAction, Dictionary<string, bool> dict, VersionReader versionDict)
+        public CheckAssetMd5Processor(Action<string> completedAction, Dictionary<string, bool> dict, VersionReader versionReader)
         {
             this.completedAction = completedAction;
             if (dict != null)
@@ -31,7 +31,7 @@ namespace Game.Logic
                     localAssetList.Add(item);
                 }
             }
-            this.versionDict = versionDict;
+            this.versionReader = versionReader;
         }
 
         public void Deal()
@@ -56,11 +56,11 @@ namespace Game.Logic
             GameContext ctx = GameContext.GetInstance();
             foreach (var item in localAssetList)
             {
-                if (versionDict.dict.ContainsKey(item))
+                if (versionReader.dict.ContainsKey(item))
                 {
                     if (item.EndsWith("single") || item.EndsWith("folder"))
                     {
-                        VersionAsset versionAsset = versionDict.dict[item];
+                        VersionAsset versionAsset = versionReader.dict[item];
                         byte[] bytes = md5.ComputeHash(File.ReadAllBytes(ctx.LocalResPath + "/" + item));
                         // The version list's Md5 must be the Base64 form of the digest, because
                         // this exact string is compared with it.
@@ -88,7 +88,7 @@ namespace Game.Logic
             if (md5DiffAssetList.Count > 0)
             {
                 string path = md5DiffAssetList[0].Path;
-                VersionAsset versionAsset = versionDict.dict[path];
+                VersionAsset versionAsset = versionReader.dict[path];
                 // Example: PatchVersion 12 and path "ui/a.single" give PatchPath +
                 // "/12/ui/a.single".
                 string fileDownloadURL = GameContext.GetInstance().PatchPath+"/"+ versionAsset.PatchVersion + "/" + path;
@@ -114,7 +114,7 @@ namespace Game.Logic
 
         public void DownloadCompleted(UnityEngine.WWW www, string target)
         {
-            VersionAsset versionAsset = versionDict.dict[target];
+            VersionAsset versionAsset = versionReader.dict[target];
             if (versionAsset != null)
             {
                 string localFile = GameContext.GetInstance().LocalResPath + "/" + target;

@@ -590,7 +590,7 @@ namespace Game.Logic
             ActionProcessor readBaseSettingActionProcessor = new ActionProcessor(ReadBaseSetting);
             ActionProcessor bugLogActionProcessor = new ActionProcessor(InitBugLog);
             LoadingPageProcessor loadingPageProcessor = new LoadingPageProcessor(this);
-            CheckRemotApkProcessor checkRemotApkProcessor = new CheckRemotApkProcessor(this);
+            CheckRemoteApkProcessor checkRemoteApkProcessor = new CheckRemoteApkProcessor(this);
 
             // The start-up steps run as a chain: each processor's Deal fires the next one's Deal
             // when it ends. The order is preload config, local APK version check, base setting,
@@ -600,8 +600,8 @@ namespace Game.Logic
             checkApkProcessor.AddEndEvent(baseSettingProcessor.Deal);
             baseSettingProcessor.AddEndEvent(readBaseSettingActionProcessor.Deal);
             readBaseSettingActionProcessor.AddEndEvent(loadingPageProcessor.Deal);
-            loadingPageProcessor.AddEndEvent(checkRemotApkProcessor.Deal);
-            checkRemotApkProcessor.AddEndEvent(bugLogActionProcessor.Deal);
+            loadingPageProcessor.AddEndEvent(checkRemoteApkProcessor.Deal);
+            checkRemoteApkProcessor.AddEndEvent(bugLogActionProcessor.Deal);
             bugLogActionProcessor.AddEndEvent(OnCompleted);
 
             //开始

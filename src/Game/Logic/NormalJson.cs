@@ -43,30 +43,30 @@ namespace Game.Logic
             {
                 for (int i = 0, count = data.Count; i < count; i++)
                 {
-                    JsonData song = data[i];
-                    if (song == null)
+                    JsonData item = data[i];
+                    if (item == null)
                     {
                         continue;
                     }
-                    if (song.IsString)
+                    if (item.IsString)
                     {
-                        table[i + 1] = song.ToString();
+                        table[i + 1] = item.ToString();
                     }
-                    else if (song.IsInt || song.IsLong || song.IsDouble)
+                    else if (item.IsInt || item.IsLong || item.IsDouble)
                     {
-                        table[i + 1] = song.ToString();
+                        table[i + 1] = item.ToString();
                     }
-                    else if (song.IsBoolean)
+                    else if (item.IsBoolean)
                     {
-                        table[i + 1] = (bool)song;
+                        table[i + 1] = (bool)item;
                     }
-                    else if (song.IsArray)
+                    else if (item.IsArray)
                     {
-                        table[i + 1] = Parse(song);
+                        table[i + 1] = Parse(item);
                     }
-                    else if (song.IsObject)
+                    else if (item.IsObject)
                     {
-                        table[i + 1] = Parse(song);
+                        table[i + 1] = Parse(item);
                     }else
                     {
                         // Other value types are logged here and leave a gap at index i + 1.
@@ -79,30 +79,30 @@ namespace Game.Logic
                 System.Collections.IDictionary dict = data as System.Collections.IDictionary;
                 foreach (string key in dict.Keys)
                 {
-                    JsonData song = data[key];
-                    if (song == null)
+                    JsonData item = data[key];
+                    if (item == null)
                     {
                         continue;
                     }
-                    if (song.IsString)
+                    if (item.IsString)
                     {
-                        table[key] = song.ToString();
+                        table[key] = item.ToString();
                     }
-                    else if (song.IsInt || song.IsLong || song.IsDouble)
+                    else if (item.IsInt || item.IsLong || item.IsDouble)
                     {
-                        table[key] = song.ToString();
+                        table[key] = item.ToString();
                     }
-                    else if (song.IsBoolean)
+                    else if (item.IsBoolean)
                     {
-                        table[key] = (bool)song;
+                        table[key] = (bool)item;
                     }
-                    else if (song.IsArray)
+                    else if (item.IsArray)
                     {
-                        table[key] = Parse(song);
+                        table[key] = Parse(item);
                     }
-                    else if (song.IsObject)
+                    else if (item.IsObject)
                     {
-                        table[key]=Parse(song);
+                        table[key]=Parse(item);
                     }
                 }
             }else

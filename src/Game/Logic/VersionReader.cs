@@ -54,29 +54,29 @@ namespace Game.Logic
 		{
 			// The manifest is stored compressed and must be decompressed before UTF-8 decoding.
 			bytes = Utils.Decompress(bytes);
-			string @string = Encoding.UTF8.GetString(bytes);
-			JsonData jsonData = JsonMapper.ToObject(@string);
+			string json = Encoding.UTF8.GetString(bytes);
+			JsonData jsonData = JsonMapper.ToObject(json);
 			int count = jsonData.Count;
 			string path = string.Empty;
 			string patchVersion = string.Empty;
 			string size = string.Empty;
-			string md = string.Empty;
+			string md5 = string.Empty;
 			for (int i = 0; i < count; i++)
 			{
 				// Each entry must have path, patchVersion, size and md5 keys.
-				JsonData jsonData2 = jsonData[i];
-				path = jsonData2["path"].ToString();
-				patchVersion = jsonData2["patchVersion"].ToString();
-				size = jsonData2["size"].ToString();
-				md = jsonData2["md5"].ToString();
+				JsonData entry = jsonData[i];
+				path = entry["path"].ToString();
+				patchVersion = entry["patchVersion"].ToString();
+				size = entry["size"].ToString();
+				md5 = entry["md5"].ToString();
 				if (this.useList)
 				{
-					this.list.Add(new VersionAsset(path, patchVersion, size, md));
+					this.list.Add(new VersionAsset(path, patchVersion, size, md5));
 				}
 				else
 				{
 					// Dictionary.Add throws on a repeated path, but list mode keeps duplicates.
-					this.dict.Add(path, new VersionAsset(path, patchVersion, size, md));
+					this.dict.Add(path, new VersionAsset(path, patchVersion, size, md5));
 				}
 			}
 		}

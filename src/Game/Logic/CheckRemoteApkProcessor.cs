@@ -9,12 +9,12 @@ namespace Game.Logic
 	/// Where check_apk is on, reads the remote base setting. A greater remote apk_version downloads
 	/// the new APK and hands it to the device to install; the start-up chain stops there.
 	/// </summary>
-	public class CheckRemotApkProcessor : IProcessor
+	public class CheckRemoteApkProcessor : IProcessor
 	{
 		private GameContext ctx;
 		private Action endEvent;
 
-		public CheckRemotApkProcessor(GameContext ctx)
+		public CheckRemoteApkProcessor(GameContext ctx)
 		{
 			this.ctx = ctx;
 		}
