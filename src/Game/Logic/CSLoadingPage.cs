@@ -467,49 +467,6 @@ namespace Game.Logic
             this.panel.SetActive(true);
         }
 
-        string GetRoot(string file)
-        {
-            string root = null;
-            if (File.Exists(ctx.LocalResPath + "/" + file))
-            {
-                root = "file:///" + ctx.LocalResPath;
-            }
-            else
-            {
-                switch (Application.platform)
-                {
-                    case RuntimePlatform.Android:
-                        root = Application.streamingAssetsPath;
-                        break;
-                    case RuntimePlatform.IPhonePlayer:
-                        root = "file:///" + Application.streamingAssetsPath;
-                        break;
-                    case RuntimePlatform.OSXPlayer:
-                        root = "file:///" + Application.streamingAssetsPath;
-                        break;
-                    case RuntimePlatform.OSXEditor:
-                        root = "file:///" + Application.streamingAssetsPath;
-                        if (ctx.Editor)
-                        {
-                            root = "file:///" + ctx.EditorResPath;
-                        }
-                        break;
-                    default:
-                        if (ctx.Editor)
-                        {
-                            root = "file:///" + ctx.EditorResPath;
-                        }
-                        else
-                        {
-                            root = Application.streamingAssetsPath;
-                        }
-                        break;
-                }
-            }
-
-            return root;
-        }
-
         #region private
 
         private bool isInit = false;
